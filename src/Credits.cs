@@ -1,0 +1,108 @@
+using UnityEngine;
+
+/// <summary>
+/// Credits screen, opened and closed by the state machine, with separate landscape and portrait
+/// layouts.
+/// </summary>
+public class Credits : MonoBehaviour, IBackButtonResponder {
+
+    public GameObject content;
+    public GameObject landscape;
+    public GameObject portrait;
+
+    CanvasGroup canvasGroup;
+
+    bool isOpened;
+
+    LeanTweenType ease = LeanTweenType.easeInOutQuad;
+    float speed = 0.2f;
+
+    protected void Start () {
+        canvasGroup = content.GetComponent <CanvasGroup> ();
+        Reset ();
+
+        UpdateVisibility ();
+
+        Singleton<ApplicationController>.instance.EventOrientationChanged += UpdateVisibility;
+        StateMachine.OnStateChange += OnStateChange;
+    }
+
+    void UpdateVisibility () {
+        VisibilityUtils.ToggleVisibility (landscape, ScreenUtils.IsLandscape (), false);
+        VisibilityUtils.ToggleVisibility (portrait, !ScreenUtils.IsLandscape (), false);
+    }
+
+    protected void OnDestroy () {
+        Singleton<ApplicationController>.instance.EventOrientationChanged -= UpdateVisibility;
+        StateMachine.OnStateChange -= OnStateChange;
+    }
+
+    /// <summary>
+    /// Any state other than Credits closes the screen.
+    /// </summary>
+    protected void OnStateChange () {
+        switch ( StateMachine.Instance.currentState ) {
+            case StateMachine.State.Credits:
+                Open ();
+                break;
+            default:
+                Close ();
+                break;
+        }
+    }
+
+    /// <summary>
+    /// isOpened becomes true only when the fade-in ends, so a second call during the fade pushes to
+    /// the back stack again.
+    /// </summary>
+    public void Open () {
+        if ( isOpened )
+            return;
+
+        Singleton<BackButtonController>.instance.Push ( this );
+        Singleton<AnalyticsController>.instance.TrackScreen ("Credits");
+
+        LeanTween.cancel ( content );
+        content.SetActive ( true );
+        LeanTween.alphaCanvas (canvasGroup, 1.0f, speed).setEase (ease).setOnComplete (OnOpen);
+    }
+
+    void OnOpen () {
+        isOpened = true;
+    }
+
+    public void OnBack () {
+        Close ();
+    }
+
+    /// <summary>
+    /// A close during the fade-in is ignored, because isOpened is still false.
+    /// </summary>
+    public void Close () {
+        if ( !isOpened )
+            return;
+
+        LeanTween.cancel ( content );
+        float height = Screen.height;
+        LeanTween.alphaCanvas (canvasGroup, 0.0f, speed).setEase ( ease ).setOnComplete (OnClose);
+    }
+
+    /// <summary>
+    /// Closing returns to the previous state; that change comes back through OnStateChange, where
+    /// Close returns early because isOpened is already false.
+    /// </summary>
+    void OnClose () {
+        content.SetActive ( false );
+        isOpened = false;
+        Singleton<BackButtonController>.instance.Pop ( this );
+        StateMachine.Instance.ChangeToPreviousState ();
+    }
+
+    void Reset () {
+        LeanTween.cancel ( content );
+        canvasGroup.alpha = 0.0f;
+        content.SetActive ( false );
+        isOpened = false;
+    }
+
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public static class GlobeUtils {
+    public static Vector3 GetLocalGlobePosition(LocationData locationData, float radius) {
+        // The point on a sphere of the given radius, starting from local +Z before rotation.
+        return GetLocalOrientation(locationData) * new Vector3(0f, 0f, radius);
+    }
+
+    public static Quaternion GetLocalOrientation(LocationData locationData) {
+        // Longitude turns about the vertical axis and latitude tilts about the horizontal; the
+        // variable names are swapped relative to the angle each holds.
+        Quaternion latRot = Quaternion.AngleAxis(locationData.longitude, -Vector3.up);
+        Quaternion longRot = Quaternion.AngleAxis(locationData.latitude, -Vector3.right);
+
+        return latRot * longRot;
+    }
+}

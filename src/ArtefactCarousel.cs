@@ -186,7 +186,7 @@ public class ArtefactCarousel : Carousel
 		elem.m_ManualPositionParent = GetComponentInParent <AccessibleUIGroupRoot>().gameObject;
 
 		RectTransform rect = newObject.GetComponent<RectTransform>();
-		if(direction == Direction.HORIZONTAL)
+		if(direction == Direction.Horizontal)
 		{
 			rect.anchoredPosition = new Vector2(position2, 0);
 		}

@@ -65,7 +65,7 @@ public class ArtefactLoader : MonoBehaviour
         PlacementSpot.OnPlacementReady -= OnPlacementReady;
         Tutorial.OnStateChange -= OnTutorialStateChange;
         Tutorial.OnTutorialFinished -= OnTutorialFinished;
-        Tutorial.OnTutorialFinished -= OnTutorialStarted;
+        Tutorial.OnTutorialStarted -= OnTutorialStarted;
         Tutorial.OnTutorialReset -= OnTutorialReset;
         StateMachine.OnStateChange -= OnMainStateChange;
         ApplicationController.OnDetectionReset -= OnDetectionReset;
@@ -80,12 +80,12 @@ public class ArtefactLoader : MonoBehaviour
         PlacementSpot.OnPlacementReady += OnPlacementReady;
         Tutorial.OnStateChange += OnTutorialStateChange;
         Tutorial.OnTutorialFinished += OnTutorialFinished;
-        Tutorial.OnTutorialFinished += OnTutorialStarted;
+        Tutorial.OnTutorialStarted += OnTutorialStarted;
         Tutorial.OnTutorialReset += OnTutorialReset;
         StateMachine.OnStateChange += OnMainStateChange;
         ApplicationController.OnDetectionReset += OnDetectionReset;
 
-        // Before the tutorial is done, Init waits for the tutorial to reach FindSurfaceIntro.
+        // Before the tutorial is done, Init waits for the tutorial to start or reach FindSurfaceIntro.
         if (Settings.Instance.IsTutorialDone())
         {
             Init();

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using AllowCameraPlugin;
+using static AllowCameraPlugin;
 
 public class CameraUI : MonoBehaviour, IBackButtonResponder {
 

@@ -272,7 +272,7 @@ public class EpisodesCarousel : Carousel
     public int GetSelectedItemForPreviousArtefact()
     {
 
-        for (int i = 0; i < episodeDataList.Count; i++)
+        for (int i = 1; i < episodeDataList.Count; i++)
         {
             foreach (var artefact in episodeDataList[i].artefacts)
             {

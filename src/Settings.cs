@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using Opencoding.CommandHandlerSystem;
-using Opencoding.ConsoleSystem;
-using Opencoding.CommandHandlerSystem.Commands;
 
 using DG.Tweening;
 

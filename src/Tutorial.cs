@@ -117,11 +117,9 @@ public class Tutorial: MonoBehaviour
             stateItems.Add(Tutorial.State.ToolkitCamera, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_CAMERA_TOOL"]));
             stateItems.Add(Tutorial.State.ToolkitSpotlightIntro, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_SPOTLIGHT"]));
             stateItems.Add(Tutorial.State.ToolkitSpotlightStart, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_SPOTLIGHT2"]));
-            // An empty tip leaves the previous text on screen, because TutorialUI only fades when
-            // the text differs.
-            stateItems.Add(Tutorial.State.ToolkitSpotlightXRay, new TutorialDataItem(""));
-            stateItems.Add(Tutorial.State.ToolkitSpotlightAudio, new TutorialDataItem(""));
-            stateItems.Add(Tutorial.State.ToolkitSpotlightMoreHotspot, new TutorialDataItem(""));
+            stateItems.Add(Tutorial.State.ToolkitSpotlightXRay, new TutorialDataItem("", false));
+            stateItems.Add(Tutorial.State.ToolkitSpotlightAudio, new TutorialDataItem("", false));
+            stateItems.Add(Tutorial.State.ToolkitSpotlightMoreHotspot, new TutorialDataItem("", false));
             stateItems.Add(Tutorial.State.ToolkitSpotlightFinish, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_HOTSPOT_COMPLETE"], false, 8f));
             stateItems.Add(Tutorial.State.ToolkitInfo, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_BOOK"]));
             stateItems.Add(Tutorial.State.ToolkitSettings, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_SETTINGS"]));
@@ -140,9 +138,9 @@ public class Tutorial: MonoBehaviour
             stateItems.Add(Tutorial.State.ToolkitCamera, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_CAMERA_TOOL"]));
             stateItems.Add(Tutorial.State.ToolkitSpotlightIntro, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_SPOTLIGHT"]));
             stateItems.Add(Tutorial.State.ToolkitSpotlightStart, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_SPOTLIGHT2"]));
-            stateItems.Add(Tutorial.State.ToolkitSpotlightXRay, new TutorialDataItem(""));
-            stateItems.Add(Tutorial.State.ToolkitSpotlightAudio, new TutorialDataItem(""));
-            stateItems.Add(Tutorial.State.ToolkitSpotlightMoreHotspot, new TutorialDataItem(""));
+            stateItems.Add(Tutorial.State.ToolkitSpotlightXRay, new TutorialDataItem("", false));
+            stateItems.Add(Tutorial.State.ToolkitSpotlightAudio, new TutorialDataItem("", false));
+            stateItems.Add(Tutorial.State.ToolkitSpotlightMoreHotspot, new TutorialDataItem("", false));
             stateItems.Add(Tutorial.State.ToolkitSpotlightFinish, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_HOTSPOT_COMPLETE"], false, 8f));
             stateItems.Add(Tutorial.State.ToolkitInfo, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_BOOK"]));
             stateItems.Add(Tutorial.State.ToolkitSettings, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_SETTINGS"]));

@@ -307,16 +307,18 @@ namespace AssetBundles
                 return;
             
             // Delete all local asset bundles on disk.
-            if (File.Exists(this._localPath))
+            if (Directory.Exists(this._localPath))
             {
-                File.Delete(this._localPath);
+                Directory.Delete(this._localPath, true);
             }
+            Directory.CreateDirectory(this._localPath);
 
             // Mark as missing.
             foreach (AssetBundleDownloader downloader in this._lookup.Values)
             {
                 // Every known downloader goes back to Missing, including those served from
                 // StreamingAssets.
+                downloader.Reset();
                 downloader.SetStatus(AssetBundleDownloader.DownloadStatus.Missing);
             }
 

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class EpisodeData
+{
+    public string title;
+    public ArtefactData[] artefacts;
+}

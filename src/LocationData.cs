@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Where an artefact comes from, in degrees.
+/// </summary>
+[Serializable]
+public class LocationData
+{
+    public float latitude;
+    public float longitude;
+}

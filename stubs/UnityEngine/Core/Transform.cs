@@ -83,7 +83,7 @@ namespace UnityEngine
 
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
-			if (p == null) p = null;
+			if (p == null) p = null; // a destroyed parent counts as none
 			if (ReferenceEquals(p, m_Parent)) return;
 			bool was = gameObject.Live;
 			Vector3 wp = position, ws = lossyScale;

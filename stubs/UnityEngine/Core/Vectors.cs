@@ -113,9 +113,9 @@ namespace UnityEngine
 			get
 			{
 				Vector3 c0 = this * Vector3.right, c1 = this * Vector3.up, c2 = this * Vector3.forward;
-				float sx = Mathf.Clamp(-c2.y, -1f, 1f);
-				float ex = (float)Math.Asin(sx), ey, ez;
-				if (Math.Abs(sx) < 0.99999f)
+				double cx = Math.Sqrt(c2.x * c2.x + c2.z * c2.z);
+				float ex = (float)Math.Atan2(-c2.y, cx), ey, ez;
+				if (cx > 1e-5)
 				{
 					ey = (float)Math.Atan2(c2.x, c2.z);
 					ez = (float)Math.Atan2(c0.y, c1.y);

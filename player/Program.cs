@@ -88,6 +88,7 @@ namespace Player
                 case "focus": Host.Focus = Resolve(rest); break;
                 case "device": Device(words[1], words[2]); break;
                 case "show": Show(); break;
+                case "ray": { RaycastHit h; bool b = Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(Number(words[1]), Number(words[2]), 0)), out h, 30f); Console.WriteLine("hit " + b + " " + (b ? h.collider.name + " " + h.point : "")); foreach (var a in UnityEngine.Object.FindObjectsOfType<Artefact>()) Console.WriteLine(a.name + " " + a.transform.position + " " + a.transform.localScale); } break;
                 default: Console.WriteLine("unknown command: " + line); break;
             }
         }

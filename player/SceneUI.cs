@@ -107,7 +107,8 @@ namespace Player
 
             ui.torchButton = Btn("TorchButton", ui.toolsAR.transform, "Torch");
             TorchToggle torch = ui.torchButton.gameObject.AddComponent<TorchToggle>();
-            Tog("TorchView", ui.torchButton.transform, "Torch", out torch.viewOn, out torch.viewOff);
+            torch.viewOn = View("TorchOn", ui.torchButton.transform, "Torch: on");
+            torch.viewOff = View("TorchOff", ui.torchButton.transform, "Torch: off");
             ui.torchButton.onClick.AddListener(torch.ToggleTorchClicked);
             ui.cameraButton = Btn("CameraButton", ui.toolsAR.transform, "Camera", ui.ShowCamera);
             ui.repositionButton = Btn("RepositionButton", ui.toolsAR.transform, "Move", ui.RepositionCurrentArtefact);
@@ -302,6 +303,11 @@ namespace Player
             Btn("DeleteCacheButton", p, "Delete downloads", () => AssetBundleDownloadManager.instance.DeleteLocalCache());
             Btn("CleanCacheButton", p, "Clean up downloads", () => AssetBundleDownloadManager.instance.CleanupCache());
             Btn("SettingsCloseButton", p, "Close", () => StateMachine.Instance.ChangeToPreviousState());
+
+            // Nothing of src/ ends a reposition without AR either: the scene's button puts the model back.
+            GameObject done = Btn("RepositionDoneButton", canvas, "Place here", () => StateMachine.Instance.ChangeToPreviousState()).gameObject;
+            done.SetActive(false);
+            StateMachine.OnStateChange += () => done.SetActive(StateMachine.Instance.IsCurrentState(StateMachine.State.ArtefactRepositionNoAR));
         }
 
         void BuildScreens()

@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Stubs;
+using UnityEngine;
+
+namespace Rules
+{
+    // Base of the rule tests: a reset engine, fresh data folders and none of the app's static
+    // listeners or cached singletons left over from an earlier test (as in a fresh process).
+    public abstract class RulesTest : IDisposable
+    {
+        protected readonly string data = Path.Combine(Path.GetTempPath(), "tests-rules-" + Guid.NewGuid().ToString("N"));
+
+        protected RulesTest()
+        {
+            Host.SetDataFolders(Path.Combine(data, "persistent"), Path.Combine(data, "cache"));
+            Host.Reset();
+            foreach (Type t in typeof(StateMachine).Assembly.GetTypes().SelectMany(t => new[] { t, t.BaseType }).Where(t => t != null && !t.ContainsGenericParameters).Distinct())
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsInitOnly && !f.IsLiteral && (typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)))
+                        f.SetValue(null, null);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Host.Reset();
+            Directory.Delete(data, true);
+        }
+
+        // Raises a static event of the app as its sender would.
+        protected static void Raise(Type type, string name, params object[] args)
+        {
+            ((Delegate)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.DynamicInvoke(args);
+        }
+
+        // An inactive object with component T, so fields can be set before Awake (Activate runs it).
+        protected static T Make<T>(string name, Transform parent = null) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
+        }
+
+        protected static void FramesUntil(Func<bool> done, int max = 300)
+        {
+            for (int i = 0; i < max && !done(); i++) Host.Frame();
+            Assert.True(done());
+        }
+    }
+}

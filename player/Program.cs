@@ -1,11 +1,12 @@
 // The start of the program: builds the app's scene, then runs frames and reads typed commands from stdin,
-// one a line (see notes/player-readme.md). Arguments: an optional data folder that keeps PlayerPrefs and
+// one a line (see README.md). Arguments: an optional data folder that keeps PlayerPrefs and
 // downloads between runs (default: a fresh temp folder), and --creator for the artefact-creator scene.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using AssetBundles;
 using GoogleARCore;
 using Stubs;
 using UnityEngine;
@@ -19,6 +20,7 @@ namespace Player
         const int FramesAfterCommand = 3;
 
         static Scene scene;
+        static int vibrations;
         static readonly Dictionary<object, int> shown = new Dictionary<object, int>();
 
         public static int Main(string[] args)
@@ -42,7 +44,10 @@ namespace Player
                 try
                 {
                     Run(line);
-                    Host.Frames(FramesAfterCommand);
+                    if (line != "show")
+                    {
+                        Host.Frames(FramesAfterCommand);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -85,10 +90,15 @@ namespace Player
                     }
                     break;
                 case "reader": Host.ScreenReader = words[1] == "on"; break;
-                case "focus": Host.Focus = Resolve(rest); break;
+                case "focus":
+                    Host.Focus = Resolve(rest);
+                    if (Host.Focus == null)
+                    {
+                        Console.WriteLine("nothing is called " + rest);
+                    }
+                    break;
                 case "device": Device(words[1], words[2]); break;
                 case "show": Show(); break;
-                case "ray": { RaycastHit h; bool b = Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(Number(words[1]), Number(words[2]), 0)), out h, 30f); Console.WriteLine("hit " + b + " " + (b ? h.collider.name + " " + h.point : "")); foreach (var a in UnityEngine.Object.FindObjectsOfType<Artefact>()) Console.WriteLine(a.name + " " + a.transform.position + " " + a.transform.localScale); } break;
                 default: Console.WriteLine("unknown command: " + line); break;
             }
         }
@@ -116,8 +126,8 @@ namespace Player
         }
 
         /// <summary>
-        /// A UI object is clicked (the nearest button, toggle or click handler from it upwards); anything
-        /// else is touched where it is on the screen, for one frame.
+        /// A UI object is clicked (the nearest button, toggle or click handler from it upwards); an object
+        /// with a collider is touched where it is on the screen, for one frame.
         /// </summary>
         static void Tap(string name)
         {
@@ -138,10 +148,11 @@ namespace Player
                     return;
                 }
             }
-            Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+            Collider collider = go.GetComponentInChildren<Collider>();
+            Vector3 p = collider != null ? Camera.main.WorldToScreenPoint(collider.transform.position) : Vector3.zero;
             if (p.z <= 0f)
             {
-                Console.WriteLine(name + " is behind the camera");
+                Console.WriteLine("there is nothing to tap on " + name);
                 return;
             }
             Host.TouchDown(p.x, p.y);
@@ -255,11 +266,35 @@ namespace Player
             }
 
             List<GameObject> live = scene.All().Where(Visible).ToList();
-            Print("texts", live.Select(g => g.GetComponent<Text>())
-                .Where(t => t != null && t.text.Length > 0).Select(t => t.name + ": " + t.text.Replace("\n", " / ")));
-            Print("buttons", new[] { string.Join(", ", live.Select(Control).Where(c => c != null)) }.Where(s => s.Length > 0));
-            Print("globe markers", UnityEngine.Object.FindObjectsOfType<GlobeLocation>().Where(l => l.artefactData != null).Select(l =>
-                l.artefactData.title + (l.pulse.activeSelf ? " (new)" : " (visited)") + (l.IsShowing ? " with pin" : "")));
+            Print("texts", live.Select(g => g.GetComponent<Text>()).Where(t => t != null && t.text.Length > 0 && Control(t.transform) == null
+                && Control(t.transform.parent) == null)
+                .Select(t => t.name + ": " + t.text.Replace("\n", " / ")));
+            Print("buttons", live.Select(g => Control(g.transform)).Where(c => c != null));
+            LineRenderer lines = UnityEngine.Object.FindObjectsOfType<LineRenderer>().FirstOrDefault(l => l.GetComponent<MarkerLines>() != null);
+            Print("globe markers" + (lines != null && lines.positionCount > 0 && lines.material.color.a > 0.01f ? " (joined by lines)" : ""),
+                UnityEngine.Object.FindObjectsOfType<GlobeLocation>().Where(l => l.artefactData != null).Select(l => l.artefactData.title
+                + (l.pulse.activeSelf ? " (new)" : " (visited)") + (l.IsShowing ? " with pin" : "") + (l.thumbnail.sprite != null ? " and thumbnail" : "")));
+            AudioManager audio = UnityEngine.Object.FindObjectOfType<AudioManager>();
+            if (audio != null && audio.audioMixer != null)
+            {
+                Print("mixer", new[] { "MasterVolume", "SFXVolume", "MusicVolume", "ArtefactVolume", "VoiceOverVolume" }.Where(p =>
+                {
+                    float db;
+                    return audio.audioMixer.GetFloat(p, out db) && db < -80f;
+                }).Select(p => p + " muted"));
+            }
+            AssetLoader loader = UnityEngine.Object.FindObjectOfType<AssetLoader>();
+            AssetBundleDownloadManager downloads = UnityEngine.Object.FindObjectOfType<AssetBundleDownloadManager>();
+            if (loader != null && downloads != null && loader.IsLoaded)
+            {
+                Console.WriteLine("bundles: " + string.Join(", ", loader.assetBundles.Select(downloads.GetDownloader).Where(d => d != null)
+                    .GroupBy(d => d.status).Select(g => g.Count() + " " + g.Key)) + (downloads.IsDownloading ? ", downloading" : ""));
+            }
+            if (Host.Vibrations != vibrations)
+            {
+                Console.WriteLine("vibrations: " + (Host.Vibrations - vibrations));
+                vibrations = Host.Vibrations;
+            }
 
             Print("analytics", New(Host.Analytics));
             Print("opened URLs", New(Host.OpenedURLs));
@@ -286,19 +321,25 @@ namespace Player
             return alpha > 0.01f;
         }
 
-        static string Control(GameObject go)
+        /// <summary> A button or toggle with its state and the labels it shows; null for anything else. </summary>
+        static string Control(Transform t)
         {
-            Toggle toggle = go.GetComponent<Toggle>();
-            if (toggle != null)
-            {
-                return go.name + (toggle.isOn ? " [on]" : " [off]");
-            }
-            Button button = go.GetComponent<Button>();
-            if (button == null)
+            Selectable control = t == null ? null : (Selectable)t.GetComponent<Button>() ?? t.GetComponent<Toggle>();
+            if (control == null)
             {
                 return null;
             }
-            return go.name + (button.enabled && button.interactable ? "" : " (disabled)");
+            Toggle toggle = control as Toggle;
+            string text = t.name + (toggle == null ? "" : toggle.isOn ? " [on]" : " [off]") + (control.enabled && control.interactable ? "" : " (disabled)");
+            foreach (Transform child in new[] { t }.Concat(t.Cast<Transform>()))
+            {
+                Text label = child.GetComponent<Text>();
+                if (label != null && label.text.Length > 0 && Visible(child.gameObject))
+                {
+                    text += " \"" + label.text + "\"";
+                }
+            }
+            return text;
         }
     }
 }

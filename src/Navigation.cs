@@ -41,20 +41,14 @@ public class Navigation : Singleton<Navigation>
     {
         bool open = StateMachine.Instance.IsCurrentState(StateMachine.State.Navigation);
 
-        // Raised before the UI shows, so a carousel that has not started yet reads IsOpen in its
-        // Start instead.
-        if (open && OnNavigationWillOpen != null)
-        {
-            OnNavigationWillOpen();
-        }
-
+        // The UI shows first, so listeners can start coroutines on it; a carousel that has not
+        // started yet reads IsOpen in its Start instead.
         IsOpen = open;
         navigationUI.SetActive(open);
 
-        // The tutorial's last step asks for the globe, so reaching it ends the tutorial.
-        if (open && !Settings.Instance.IsTutorialDone() && Tutorial.Instance.IsCurrentState(Tutorial.State.Globe))
+        if (open && OnNavigationWillOpen != null)
         {
-            Tutorial.Instance.StopTutorial();
+            OnNavigationWillOpen();
         }
     }
 
@@ -78,6 +72,13 @@ public class Navigation : Singleton<Navigation>
 
     public void LoadGlobe()
     {
+        // The tutorial's last step asks for the globe, so going to it ends the tutorial; the globe
+        // then opens the globe screen as it does after the tutorial.
+        if (!Settings.Instance.IsTutorialDone() && Tutorial.Instance.IsCurrentState(Tutorial.State.Globe))
+        {
+            Tutorial.Instance.StopTutorial();
+        }
+
         // The loaded model turns null once it is destroyed, so only a globe still on show is kept.
         if (loaded != null && loaded.isGlobe)
         {

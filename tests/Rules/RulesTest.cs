@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Stubs;
 using UnityEngine;
+using Xunit;
 
 namespace Rules
 {
@@ -16,6 +17,7 @@ namespace Rules
         protected RulesTest()
         {
             Host.SetDataFolders(Path.Combine(data, "persistent"), Path.Combine(data, "cache"));
+            Host.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             Host.Reset();
             foreach (Type t in typeof(StateMachine).Assembly.GetTypes().SelectMany(t => new[] { t, t.BaseType }).Where(t => t != null && !t.ContainsGenericParameters).Distinct())
             {
@@ -51,7 +53,7 @@ namespace Rules
         protected static void FramesUntil(Func<bool> done, int max = 300)
         {
             for (int i = 0; i < max && !done(); i++) Host.Frame();
-            Assert.True(done());
+            Assert.True(done(), string.Join("\n", Host.Logs));
         }
     }
 }

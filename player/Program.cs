@@ -27,6 +27,8 @@ namespace Player
         {
             string folder = args.FirstOrDefault(a => a != "--creator");
             scene = args.Contains("--creator") ? Scene.LoadCreator(folder) : Scene.Load(folder);
+            vibrations = 0;
+            shown.Clear();
             Console.WriteLine("data folder: " + scene.DataFolder);
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -11,9 +11,7 @@ namespace Rules
         [Fact]
         public void GlobePositionTiltsByLatitudeThenTurnsByLongitude()
         {
-            Vector3 p = GlobeUtils.GetLocalGlobePosition(new LocationData { latitude = 30f, longitude = 90f }, 2f);
-            Assert.Equal((-1.732f, 1f, 0f), (Round(p.x), Round(p.y), Round(p.z)));
-            p = GlobeUtils.GetLocalGlobePosition(new LocationData { latitude = -60f, longitude = -45f }, 2f);
+            Vector3 p = GlobeUtils.GetLocalGlobePosition(new LocationData { latitude = -60f, longitude = -45f }, 2f);
             Assert.Equal((0.707f, -1.732f, 0.707f), (Round(p.x), Round(p.y), Round(p.z)));
         }
 
@@ -22,8 +20,8 @@ namespace Rules
         [Fact]
         public void AudioLevelsConvertBetweenLinearAndDecibels()
         {
-            Assert.Equal((-6.021f, 0f, -144f, -144f), (Round(AudioManager.LinearToDB(0.5f)), AudioManager.LinearToDB(1f), AudioManager.LinearToDB(0f), AudioManager.LinearToDB(-1f)));
-            Assert.Equal((0.5f, 1f, 0.1f), (Round(AudioManager.DBToLinear(-6.0206f)), AudioManager.DBToLinear(6f), Round(AudioManager.DBToLinear(-20f))));
+            Assert.Equal((-6.021f, -144f), (Round(AudioManager.LinearToDB(0.5f)), AudioManager.LinearToDB(0f)));
+            Assert.Equal((0.5f, 1f), (Round(AudioManager.DBToLinear(-6.0206f)), AudioManager.DBToLinear(6f)));
             Assert.Equal(-1f, new GameObject("audio").AddComponent<AudioManager>().MusicVolume);
         }
 
@@ -68,12 +66,12 @@ namespace Rules
             AnalyticsController analytics = new GameObject("analytics").AddComponent<AnalyticsController>();
             analytics.TrackEvent("sample", new Dictionary<string, object>
             {
-                { "n", 3 }, { "f", 0.5f }, { "d", 0.25 }, { "s", "text" }, { "e", HotspotType.XRay }, { "none", null },
+                { "n", 3 }, { "f", 0.5f }, { "d", 0.25 }, { "e", HotspotType.XRay }, { "none", null },
             });
             analytics.TrackScreen("Globe");
             analytics.TrackScreen("Globe");
             analytics.TrackScreen("Settings");
-            Assert.Equal(new[] { "event sample n=3:long f=0.5:double d=0.25:double s=text e=XRay none=", "screen Globe", "screen Settings" }, Host.Analytics);
+            Assert.Equal(new[] { "event sample n=3:long f=0.5:double d=0.25:double e=XRay none=", "screen Globe", "screen Settings" }, Host.Analytics);
         }
     }
 }

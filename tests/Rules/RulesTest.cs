@@ -9,7 +9,7 @@ using Xunit;
 namespace Rules
 {
     // Base of the rule tests: a reset engine, fresh data folders and none of the app's static
-    // listeners or cached singletons left over from an earlier test (as in a fresh process).
+    // listeners or cached singletons left over from another test (as in a fresh process).
     public abstract class RulesTest : IDisposable
     {
         protected readonly string data = Path.Combine(Path.GetTempPath(), "tests-rules-" + Guid.NewGuid().ToString("N"));
@@ -19,6 +19,19 @@ namespace Rules
             Host.SetDataFolders(Path.Combine(data, "persistent"), Path.Combine(data, "cache"));
             Host.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             Host.Reset();
+            ClearAppStatics();
+        }
+
+        public void Dispose()
+        {
+            Host.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+            Host.Reset();
+            ClearAppStatics();
+            Directory.Delete(data, true);
+        }
+
+        static void ClearAppStatics()
+        {
             foreach (Type t in typeof(StateMachine).Assembly.GetTypes().SelectMany(t => new[] { t, t.BaseType }).Where(t => t != null && !t.ContainsGenericParameters).Distinct())
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -29,19 +42,13 @@ namespace Rules
             }
         }
 
-        public void Dispose()
-        {
-            Host.Reset();
-            Directory.Delete(data, true);
-        }
-
         // Raises a static event of the app as its sender would.
         protected static void Raise(Type type, string name, params object[] args)
         {
             ((Delegate)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.DynamicInvoke(args);
         }
 
-        // An inactive object with component T, so fields can be set before Awake (Activate runs it).
+        // An inactive object with component T, so fields can be set before Awake (SetActive(true) runs it).
         protected static T Make<T>(string name, Transform parent = null) where T : Component
         {
             GameObject go = new GameObject(name);

@@ -89,13 +89,13 @@ namespace Rules
 
             back.Push(a);
             back.Push(b);
-            back.Push(a);
             Press();
+            back.Push(a);
             back.Pop(a);
             Press();
             back.Pop(b);
             Press();
-            Assert.Equal(new[] { "a", "b" }, log);
+            Assert.Equal(new[] { "b", "b" }, log);
         }
     }
 }

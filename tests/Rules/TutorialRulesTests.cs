@@ -19,9 +19,10 @@ namespace Rules
             Tutorial t = Tutorial.Instance;
             t.StartTutorial();
             Host.RunSeconds(5.1f);
-            Go(S.ArtefactPlaced);
+            Go(S.ArtefactPlaced); // out of order: ignored
+            Host.RunSeconds(10.3f);
             Assert.Equal(T.FindSurfaceIntro, t.currentState);
-            Host.RunSeconds(10.5f);
+            Host.RunSeconds(0.3f);
             Assert.Equal((T.FindSurfaceStart, GlobalStrings.AppCopy["MESSAGE_TUTORIAL_HINT_SURFACE"]), (t.currentState, t.GetTip()));
 
             Go(S.SurfaceDetected, S.ArtefactPreview, S.ArtefactPlaced);
@@ -29,9 +30,10 @@ namespace Rules
             Go(S.ArtefactReposition, S.ArtefactPlaced);
             Assert.Equal(T.RoateScaleArtefact, t.currentState);
 
+            // Once done, the tutorial ignores events (a rotate would complete rotate + scale here).
+            Raise(typeof(ArtefactManipulator), "OnArtefactScaling", 1.2f);
             t.StopTutorial();
             Raise(typeof(ArtefactManipulator), "OnArtefactRotating");
-            Raise(typeof(ArtefactManipulator), "OnArtefactScaling", 1.2f);
             Assert.Equal((T.RoateScaleArtefact, true), (t.currentState, Settings.Instance.IsTutorialDone()));
         }
 
@@ -42,7 +44,7 @@ namespace Rules
             t.StartTutorial();
             Host.RunSeconds(4.9f);
             Assert.Equal(T.Intro, t.currentState);
-            Host.RunSeconds(0.5f);
+            Host.RunSeconds(0.5f); // the surface and placement steps have no item: they pass at once
             Assert.Equal((T.RepositionArtefactStart, GlobalStrings.AppCopy["MESSAGE_TUTORIAL_PLACEMENT_COMPLETE_NOAR"]), (t.currentState, t.GetTip()));
 
             Go(S.ArtefactRepositionNoAR, S.ArtefactExploration);
@@ -56,7 +58,7 @@ namespace Rules
             Go(S.Camera, S.ArtefactExploration);
             Raise(typeof(Torch), "OnTorchOn");
             Raise(typeof(Hotspot), "OnHotspotTriggered", HotspotType.Audio);
-            Host.Frames(3);
+            Host.Frames(3); // the empty spotlight steps pass straight through
             Assert.Equal(T.ToolkitSpotlightFinish, t.currentState);
             Host.RunSeconds(8.1f);
             Go(S.ArtefactSynopsis, S.ArtefactExploration, S.Settings, S.ArtefactExploration);

@@ -1,0 +1,80 @@
+using System.IO;
+using Stubs;
+using UnityEngine;
+using Xunit;
+
+namespace Jobs
+{
+    public class ExplorationJobs : JobTest
+    {
+        // Job 8: with the screen reader on, the toolbar has a reposition button; it moves the model
+        // without AR, and with the reader off the next toolbar drops it.
+        [Fact]
+        public void ScreenReaderAddsTheRepositionButton()
+        {
+            string[] shown = Launch("reader on", Explore, "show", "tap RepositionButton", "wait 1", "show",
+                "reader off", "tap RepositionDoneButton", "wait 1", "show");
+            Assert.Contains("RepositionButton \"Move\"", shown[0]);
+            Assert.Contains("state: ArtefactRepositionNoAR", shown[1]);
+            Assert.DoesNotContain("TorchButton", shown[1]);
+            Assert.Contains("TorchButton", shown[2]);
+            Assert.DoesNotContain("RepositionButton", shown[2]);
+        }
+
+        // Job 9: hotspots answer only under the torch, to a tap or to their screen-reader button;
+        // each is recorded, listed in the synopsis, and the restore hotspot offers "restore all".
+        [Fact]
+        public void TorchRevealsHotspotsThatAreRecordedAndListed()
+        {
+            string[] shown = Launch("reader on", Explore, "tap coffin_text", "tap TorchButton", "tap coffin_text",
+                "tap See it restored", "wait 2", "tap RestoreAllButton", "tap InfoButton", "wait 1", "show");
+            Assert.Contains("HotspotsCountPortrait: 2 of 3 found", shown[0]);
+            Assert.Contains("HotspotLabel: See it restored", shown[0]);
+            Assert.Contains("\"Restored: on\"", shown[0]);
+            Assert.Equal(1f, Find<TexturePainter>().GetComponentInChildren<Renderer>().material.GetFloat("_Restore"));
+            Assert.Contains("\"_visitedHotspots\":[\"coffin_text\",\"coffin_restore\"]", PlayerPrefs.GetString("userHistory"));
+        }
+
+        // Job 10: the title card and the synopsis show the artefact's fields, and the synopsis opens
+        // the museum's and the civilisations' pages.
+        [Fact]
+        public void TitleCardAndSynopsisShowTheArtefact()
+        {
+            Prefs(("AgreedTsAndCs", 1), ("TutorialDone", 1));
+            string[] shown = Launch("wait 4", "tap InfoTitle", "wait 1", "show", "tap CardSynopsisButton", "wait 1", "show",
+                "tap MuseumButton", "tap CivilisationsButton");
+            Assert.Contains("CardChapter: Life and Death on the Nile", shown[0]);
+            Assert.Contains("CardDate: Date: c. 1000 BC", shown[0]);
+            Assert.Contains("CardCountPortrait: 1 of 2", shown[0]);
+            Assert.Contains("SynOrigin: From: Thebes, Egypt", shown[1]);
+            Assert.Contains("SynMaterialsPortrait: Made of: Wood, plaster, pigment", shown[1]);
+            Assert.Contains("MuseumButton \"Nile Valley Museum\"", shown[1]);
+            Assert.Equal(new[] { "https://example.org/nile-valley-museum", "https://example.org/civilisations" }, Host.OpenedURLs);
+        }
+
+        // Job 11: a photo is taken and saved, its thumbnail opens full screen, and close steps back
+        // to the camera and then to the artefact.
+        [Fact]
+        public void PhotoIsSavedAndShownFullScreen()
+        {
+            string[] shown = Launch(Explore, "tap CameraButton", "tap CaptureButton", "wait 1", "show", "tap PhotoSavedButton",
+                "wait 1", "show", "tap CameraCloseButton", "wait 1", "tap CameraCloseButton", "wait 1", "show");
+            Assert.Contains("PhotoSavedButton \"Photo saved\"", shown[0]);
+            Assert.DoesNotContain("CaptureButton", shown[1]);
+            Assert.Contains("state: ArtefactExploration (previous Camera)", shown[2]);
+            Assert.True(File.Exists(Assert.Single(Host.SavedPhotos)));
+        }
+
+        // Job 19: a video hotspot opens the video playing; a tap pauses it and shows the play icon.
+        [Fact]
+        public void VideoPlaysAndATapPausesIt()
+        {
+            Prefs(("AgreedTsAndCs", 1), ("TutorialDone", 1));
+            string[] shown = Launch("wait 4", "tap Terracotta Archer", "tap Terracotta Archer", "wait 6", "tap TorchButton",
+                "tap warrior_video", "wait 0.5", "show", "wait 2", "touch 540 960", "release", "wait 0.5", "show");
+            Assert.Contains("VideoPauseIcon: Pause", shown[0]);
+            Assert.Contains("VideoPlayIcon: Play", shown[1]);
+            Assert.False(Find<Video>().isPlaying);
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Linq;
+using Stubs;
+using UnityEngine;
+using Xunit;
+
+namespace Jobs
+{
+    public class OnboardingJobs : JobTest
+    {
+        // Job 1: after the intro the terms open on first launch; Disagree quits, Agree is stored and
+        // the next launch goes past them.
+        [Fact]
+        public void TermsOpenAfterIntroUntilAgreed()
+        {
+            string[] shown = Launch("wait 2", "show", "wait 2", "show", "tap DisagreeButton");
+            Assert.DoesNotContain("AgreeButton", shown[0]);
+            Assert.Contains("AgreeButton \"Agree\"", shown[1]);
+            Assert.True(Host.QuitRequested);
+
+            Launch("wait 4", "tap AgreeButton", "wait 1");
+            Assert.Equal(1, PlayerPrefs.GetInt("AgreedTsAndCs"));
+
+            shown = Launch("wait 4", "show");
+            Assert.DoesNotContain("AgreeButton", shown[0]);
+            Assert.DoesNotContain("screen TermsAndConditions", Host.Analytics);
+        }
+
+        // Job 2: the AR toggle is hidden without the camera; turning AR on checks ARCore (installing
+        // it first here) and stores it; a device without ARCore keeps AR off.
+        [Fact]
+        public void ArToggleChecksArCoreBeforeTurningArOn()
+        {
+            string[] shown = Launch(Explore, "device camera denied", "tap SettingsButton", "wait 1", "show",
+                "tap SettingsCloseButton", "wait 1", "device camera granted", "device arcore SupportedNotInstalled",
+                "tap SettingsButton", "wait 1", "tap ARToggle", "wait 1", "show",
+                "tap ARToggle", "wait 1", "device arcore UnsupportedDeviceNotCapable", "tap ARToggle", "wait 1", "show");
+            Assert.DoesNotContain("ARToggle", shown[0]);
+            Assert.Contains("ARToggle [on] \"AR: on\"", shown[1]);
+            Assert.Contains("\"AR: off\"", shown[2]);
+            Assert.Equal(0, PlayerPrefs.GetInt("AREnabled"));
+        }
+
+        // Job 3: the camera permission is asked and the answer comes back; the phone's settings open
+        // at the app's page.
+        [Fact]
+        public void CameraPermissionIsAskedAndAppSettingsOpen()
+        {
+            Launch(Explore, "device camera denied", "device camera deny", "tap SettingsButton", "tap AskCameraButton", "wait 0.5",
+                "tap PhoneSettingsButton", "device camera allow", "tap AskCameraButton", "wait 0.5");
+            Assert.Equal(new[] { "[Log] AskCameraPermissions NOT GRANTED", "[Log] AskCameraPermissions GRANTED" },
+                Host.Logs.Where(l => l.EndsWith("GRANTED")));
+            Assert.Equal(new[] { "android.settings.APPLICATION_DETAILS_SETTINGS package:com.example.museum" }, Host.SettingsIntents);
+        }
+
+        // Job 4: skip asks first; restarted from the settings with AR, the tutorial moves on by its
+        // timers and by what the user does, with a tip and a voice-over per step, and at the camera
+        // step only the camera tool can be used.
+        [Fact]
+        public void TutorialWalksItsStepsWithTipsAndVoiceOver()
+        {
+            Prefs(("AgreedTsAndCs", 1), ("AREnabled", 1));
+            string[] shown = Launch("wait 4", "tap SkipTutorialButton", "show", "answer Keep going", "wait 1", "show",
+                "tap SkipTutorialButton", "answer Skip", "wait 1", "tap SettingsButton",
+                "tap ARToggle", "wait 0.5", "tap ARToggle", "wait 0.5", // off and on: this run's ARCore check
+                "tap RestartTutorialButton", "tap SettingsCloseButton", "wait 20", "show",
+                "touch 540 600", "wait 1.2", "release", "wait 1", // hold to place
+                "touch 200 300", "wait 1.2", "move 250 300", "wait 0.2", "release", "wait 1", // hold the floor to move it
+                "touch 540 700", "move 700 700", "wait 0.2", "release", "pinch 1.5", "wait 8", "show"); // rotate, scale
+            Assert.Contains("dialog: Skip the tutorial?", shown[0]);
+            Assert.Contains("tutorial: FindSurfaceFinish", shown[1]);
+            Assert.Contains("TutorialTip: Surface found. Tap and hold to place the artefact.", shown[2]);
+            Assert.Contains("tutorial: ToolkitCamera", shown[3]);
+            Assert.Contains("TutorialTip: Tap the camera to take a photo of the artefact.", shown[3]);
+            Assert.Contains("TorchButton (disabled)", shown[3]);
+            Assert.Contains("CameraButton \"Camera\"", shown[3]);
+            string[] voice = { "vo_Intro", "vo_FindSurfaceFinish", "vo_PlaceArtefactStart", "vo_PlaceArtefactFinish", "vo_RepositionArtefactStart",
+                "vo_RepositionArtefactFinish", "vo_RoateScaleArtefact", "vo_ToolkitIntro", "vo_ToolkitCamera" };
+            Assert.Equal(voice, Host.PlayedClips.Where(c => c.StartsWith("vo_")).TakeLast(voice.Length));
+        }
+    }
+}

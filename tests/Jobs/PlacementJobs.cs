@@ -1,0 +1,46 @@
+using System.Linq;
+using Xunit;
+
+namespace Jobs
+{
+    public class PlacementJobs : JobTest
+    {
+        // Job 5: with AR on, resuming restarts surface detection; the floor found, a touch previews
+        // the model and holding places it on the floor (the globe, whose screen then opens).
+        [Fact]
+        public void ArPlacementAfterResumeFindsTheFloorAndHoldPlaces()
+        {
+            string[] shown = Launch(Explore, "tap SettingsButton", "tap ARToggle", "wait 1", "tap SettingsCloseButton", "wait 1",
+                "device tracking none", "pause", "resume", "wait 1", "show", "device tracking -1.2", "wait 1", "show",
+                "touch 540 600", "wait 0.5", "show", "wait 1", "release", "wait 1", "show");
+            Assert.Contains("state: SurfaceDetection", shown[0]);
+            Assert.Contains("state: SurfaceDetected", shown[1]);
+            Assert.Contains("state: ArtefactPreview", shown[2]);
+            Assert.Contains("state: Navigation", shown[3]);
+            Assert.Equal(-1.2f, Find<ArtefactLoader>().transform.parent.position.y, 3);
+        }
+
+        // Job 12: a pinch and the +, − and original-size buttons scale the model and its label; the
+        // ruler has a line per step.
+        [Fact]
+        public void PinchAndButtonsScaleTheArtefact()
+        {
+            string[] shown = Launch(Explore, "pinch 1.5", "show", "tap ScalePlusButton", "show",
+                "tap OriginalSizeButton", "show", "tap ScaleMinusButton", "show");
+            Assert.Equal(new[] { "1.50x", "1.60x", "1.00x", "0.90x" }, shown.Select(s => s.Split("ScaleLabel: ")[1].Substring(0, 5)));
+            Assert.Equal(0.9f, Find<Artefact>().transform.localScale.x, 3);
+            Assert.Equal(6, Find<ScaleUI>().background.transform.childCount);
+        }
+
+        // Job 23: the artefact-creator scene puts its artefact in exploration with every hotspot
+        // shown, and a pinch sets its scale slider.
+        [Fact]
+        public void CreatorSceneShowsHotspotsAndScales()
+        {
+            string[] shown = LaunchCreator("wait 1", "pinch 1.5", "show");
+            Assert.Contains("state: ArtefactExploration", shown[0]);
+            Assert.Contains("ScaleLabel: 1.50x", shown[0]);
+            Assert.Equal(3, Find<Artefact>().GetComponentsInChildren<Hotspot>().Count(h => h.GetComponent<UnityEngine.Renderer>().enabled));
+        }
+    }
+}

@@ -2,7 +2,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Plays the intro on launch, a blank placeholder of a set length, then tells the terms screen.
+/// Plays the intro on launch, a blank placeholder of a set length, then tells the terms screen
+/// and hides.
 /// </summary>
 public class IntroVideo : MonoBehaviour
 {
@@ -19,5 +20,6 @@ public class IntroVideo : MonoBehaviour
         {
             OnIntroFinished();
         }
+        gameObject.SetActive(false);
     }
 }

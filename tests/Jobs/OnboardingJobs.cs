@@ -13,8 +13,10 @@ namespace Jobs
         public void TermsOpenAfterIntroUntilAgreed()
         {
             string[] shown = Launch("wait 2", "show", "wait 2", "show", "tap DisagreeButton");
+            Assert.Contains("IntroPlaceholder", shown[0]);
             Assert.DoesNotContain("AgreeButton", shown[0]);
             Assert.Contains("AgreeButton \"Agree\"", shown[1]);
+            Assert.DoesNotContain("IntroPlaceholder", shown[1]);
             Assert.True(Host.QuitRequested);
 
             Launch("wait 4", "tap AgreeButton", "wait 1");

@@ -197,7 +197,7 @@ namespace Player
             synopsis.countLandscape = Label("SynCountLandscape", body);
             synopsis.countPortrait = Label("SynCountPortrait", body);
             synopsis.contentProvider = Label("SynContentProvider", body);
-            synopsis.contentProviderName = Label("SynContentProviderName", body);
+            synopsis.contentProviderName = Label("SynContentProviderName", synopsis.contentProvider.transform);
             synopsis.modelCopyright = Label("SynModelCopyright", body);
             synopsis.spacersPortrait = new[] { Node("SynSpacer", body) };
 

@@ -90,7 +90,7 @@ namespace Stubs
 			Motion.Tick(Time.deltaTime);
 			foreach ((float time, Action action) item in later.ToArray())
 			{
-				if (item.time < Time.time && later.Remove(item)) item.action();
+				if (item.time < Time.time && later.Remove(item)) Safely(item.action);
 			}
 		}
 	}

@@ -17,7 +17,22 @@ namespace UnityEngine
 		float m_Time;
 		List<float> m_OneShots = new List<float>();
 
-		public AudioClip clip { get; set; }
+		AudioClip m_Clip;
+
+		// A new clip stops the old one and starts from its beginning.
+		public AudioClip clip
+		{
+			get { return m_Clip; }
+			set
+			{
+				if (value != m_Clip)
+				{
+					m_Playing = m_Paused = false;
+					m_Time = 0;
+				}
+				m_Clip = value;
+			}
+		}
 		public float volume { get; set; } = 1;
 		public bool loop { get; set; }
 		public bool playOnAwake { get; set; } = true;
@@ -32,7 +47,8 @@ namespace UnityEngine
 		{
 			if (clip == null)
 				return;
-			if (m_Time >= clip.length)
+			// Play restarts a clip that is already playing.
+			if (m_Playing || m_Time >= clip.length)
 				m_Time = 0;
 			m_Playing = true;
 			m_Paused = false;

@@ -30,7 +30,6 @@ namespace UnityEngine
 		int m_Mask;
 
 		public static implicit operator int(LayerMask mask) => mask.m_Mask;
-		public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
 
 		public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
 

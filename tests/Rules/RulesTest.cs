@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Stubs;
 using UnityEngine;
@@ -19,27 +18,15 @@ namespace Rules
             Host.SetDataFolders(Path.Combine(data, "persistent"), Path.Combine(data, "cache"));
             Host.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             Host.Reset();
-            ClearAppStatics();
+            Player.Scene.ClearAppStatics();
         }
 
         public void Dispose()
         {
             Host.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             Host.Reset();
-            ClearAppStatics();
+            Player.Scene.ClearAppStatics();
             Directory.Delete(data, true);
-        }
-
-        static void ClearAppStatics()
-        {
-            foreach (Type t in typeof(StateMachine).Assembly.GetTypes().SelectMany(t => new[] { t, t.BaseType }).Where(t => t != null && !t.ContainsGenericParameters).Distinct())
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!f.IsInitOnly && !f.IsLiteral && (typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)))
-                        f.SetValue(null, null);
-                }
-            }
         }
 
         // Raises a static event of the app as its sender would.

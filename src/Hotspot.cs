@@ -68,7 +68,7 @@ public class Hotspot : MonoBehaviour
         if (Input.GetMouseButtonDown(0) && !ScreenUtils.IsPointerOverUIObject())
         {
             RaycastHit hit;
-            Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+            Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
             if (Physics.Raycast(ray, out hit, float.MaxValue) && hit.collider == hotspotCollider)
             {
                 Trigger(GetData());

@@ -18,7 +18,7 @@ public class Artefact : MonoBehaviour
     /// <summary>
     /// Share of the view the model may take up when it is shown without AR.
     /// </summary>
-    private const float viewFill = 0.8f;
+    private const float VIEW_FILL = 0.8f;
 
     public ArtefactData artefactData { get; private set; }
 
@@ -81,7 +81,7 @@ public class Artefact : MonoBehaviour
         Camera camera = Singleton<ApplicationController>.instance.cameraMain;
         Bounds bounds = GetBounds();
         float halfAngle = camera.fieldOfView * 0.5f * Mathf.Deg2Rad;
-        float height = 2f * Vector3.Distance(camera.transform.position, bounds.center) * Mathf.Sin(halfAngle) / Mathf.Cos(halfAngle) * viewFill;
+        float height = 2f * Vector3.Distance(camera.transform.position, bounds.center) * Mathf.Sin(halfAngle) / Mathf.Cos(halfAngle) * VIEW_FILL;
         float width = height * Screen.width / Screen.height;
         float fit = Mathf.Min(height / bounds.size.y, width / bounds.size.x);
         if (fit < 1f)

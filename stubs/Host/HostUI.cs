@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -72,6 +73,15 @@ namespace Stubs
 		public static AudioClip CreateClip(string name, float length)
 		{
 			return new AudioClip { name = name, length = length };
+		}
+
+		// A mixer asset with its exposed parameters, each at 0 dB.
+		public static AudioMixer CreateMixer(string name, params string[] exposed)
+		{
+			AudioMixer mixer = new AudioMixer { name = name };
+			foreach (string parameter in exposed)
+				mixer.m_Params[parameter] = 0f;
+			return mixer;
 		}
 
 		// The layout pass: content size fitters size their objects.

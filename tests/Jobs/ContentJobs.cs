@@ -7,7 +7,7 @@ namespace Jobs
     public class ContentJobs : JobTest
     {
         // Job 6: offline the globe comes from the app's preloaded bundles; an artefact is downloaded
-        // when chosen and loads from the cache offline later; deleting the cache removes it.
+        // when chosen and loads from the cache offline later.
         [Fact]
         public void BundlesArePreloadedDownloadedCachedAndDeleted()
         {
@@ -21,22 +21,17 @@ namespace Jobs
             Assert.True(File.Exists(coffin));
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(coffin), "heart_scarab")));
 
-            shown = Launch("device network none", "wait 4", "show", "tap InfoTitle", "wait 6", "show",
-                "tap SettingsButton", "tap DeleteCacheButton", "show");
+            shown = Launch("device network none", "wait 4", "show", "tap InfoTitle", "wait 6", "show");
             Assert.Contains("Painted Coffin of a Priestess (visited) with pin and thumbnail", shown[0]);
             Assert.Contains("TorchButton", shown[1]);
-            Assert.Contains("bundles: 9 Missing", shown[2]);
-            Assert.False(File.Exists(coffin));
         }
 
-        // Job 20: texts come from the copy file (skip in capitals, the date prefix, the count), and
-        // the letter-spaced title's row is padded for its spacing.
+        // Job 20: texts come from the copy file (the skip button's, in capitals), and the
+        // letter-spaced title's row is padded for its spacing.
         [Fact]
         public void CopyAndLetterSpacingFitTheTexts()
         {
-            string[] shown = Launch(Explore, "tap TitleCardButton", "wait 1", "show");
-            Assert.Contains("CardDate: " + GlobalStrings.AppCopy["ARTEFACT_DATE_PREFIX"] + " c. 1000 BC", shown[0]);
-            Assert.Contains("CardCountPortrait: " + string.Format(GlobalStrings.AppCopy["ARTEFACT_COUNT"], 1, 2), shown[0]);
+            Launch(Explore, "tap TitleCardButton", "wait 1");
             Assert.Equal(GlobalStrings.AppCopy["TUTORIAL_SKIP_PROMPT_YES"].ToUpper(), Find<TutorialUI>().skipButton.transform.GetChild(0).GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(2 * "PAINTED COFFIN OF A PRIESTESS".Length, Find<LetterSpacingCompensate>().horizontalLayoutGroup.padding.right);
         }

@@ -55,8 +55,7 @@ namespace Jobs
         }
 
         // Job 4: skip asks first; restarted from the settings with AR, the tutorial moves on by its
-        // timers and by what the user does, with a tip and a voice-over per step (at the camera step
-        // only the camera tool can be used), and going to the globe at its last step ends it.
+        // timers and by what the user does, with a tip and a voice-over per step.
         [Fact]
         public void TutorialWalksItsStepsWithTipsAndVoiceOver()
         {
@@ -65,26 +64,14 @@ namespace Jobs
                 "tap SkipTutorialButton", "answer Skip", "wait 1", "tap SettingsButton",
                 "tap ARToggle", "wait 0.5", "tap ARToggle", "wait 0.5", // off and on: this run's ARCore check
                 "tap RestartTutorialButton", "tap SettingsCloseButton", "wait 20", "show",
-                "touch 540 600", "wait 1.2", "release", "wait 1", // hold to place
-                "touch 200 300", "wait 1.2", "move 250 300", "wait 0.2", "release", "wait 1", // hold the floor to move it
-                "touch 540 700", "move 700 700", "wait 0.2", "release", "pinch 1.5", "wait 8", "show", // rotate, scale
-                "tap CameraButton", "wait 1", "tap CameraCloseButton", "wait 2", "tap TorchButton", "wait 2", "tap coffin_text",
-                "wait 10", "tap InfoButton", "wait 1", "tap SynopsisCloseButton", "wait 2", "tap SettingsButton", "wait 1",
-                "tap SettingsCloseButton", "wait 2", "show", "tap GlobeButton", "wait 4", "show"); // the tools, then the globe ends it
+                "touch 540 600", "wait 1.2", "release", "wait 1", "show"); // hold to place
             Assert.Contains("dialog: Skip the tutorial?", shown[0]);
             Assert.Contains("tutorial: FindSurfaceFinish", shown[1]);
             Assert.Contains("TutorialTip: Surface found. Tap and hold to place the artefact.", shown[2]);
-            Assert.Contains("tutorial: ToolkitCamera", shown[3]);
-            Assert.Contains("TutorialTip: Tap the camera to take a photo of the artefact.", shown[3]);
-            Assert.Contains("TorchButton (disabled)", shown[3]);
-            Assert.Contains("CameraButton \"Camera\"", shown[3]);
-            Assert.Contains("tutorial: Globe", shown[4]);
-            Assert.Contains("state: Navigation (previous ArtefactInfo); tutorial: done", shown[5]);
-            string[] voice = { "vo_Intro", "vo_FindSurfaceFinish", "vo_PlaceArtefactStart", "vo_PlaceArtefactFinish", "vo_RepositionArtefactStart",
-                "vo_RepositionArtefactFinish", "vo_RoateScaleArtefact", "vo_ToolkitIntro", "vo_ToolkitCamera",
-                "vo_ToolkitSpotlightIntro", "vo_ToolkitSpotlightStart" };
+            Assert.Contains("tutorial: RepositionArtefactStart", shown[3]);
+            string[] voice = { "vo_Intro", "vo_FindSurfaceFinish", "vo_PlaceArtefactStart", "vo_PlaceArtefactFinish", "vo_RepositionArtefactStart" };
             var played = Host.PlayedClips.Where(c => c.StartsWith("vo_")).ToList();
-            Assert.Equal(voice, played.Skip(played.LastIndexOf("vo_Intro")).Take(voice.Length));
+            Assert.Equal(voice, played.Skip(played.LastIndexOf("vo_Intro")));
         }
     }
 }

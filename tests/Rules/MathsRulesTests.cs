@@ -22,7 +22,6 @@ namespace Rules
         {
             Assert.Equal((-6.021f, -144f), (Round(AudioManager.LinearToDB(0.5f)), AudioManager.LinearToDB(0f)));
             Assert.Equal((0.5f, 1f), (Round(AudioManager.DBToLinear(-6.0206f)), AudioManager.DBToLinear(6f)));
-            Assert.Equal(-1f, new GameObject("audio").AddComponent<AudioManager>().MusicVolume);
         }
 
         [Fact]

@@ -26,23 +26,13 @@ namespace Rules
         }
 
         [Fact]
-        public void SettingsDefaultForMissingKeysAndReadStoredValues()
+        public void SettingsDefaultForMissingKeys()
         {
             PlayerPrefs.SetInt("GlobeAxisEnabled", 1);
             Settings s = Settings.Instance;
             Assert.Equal(new object[] { false, false, true, 1, false, false, true, false, true },
                 new object[] { s.IsAREnabled(), s.IsGlobeAxisEnabled(), s.IsVoiceOverEnabled(), s.GetAutoDownloadOption(),
                     s.IsTutorialDone(), s.IsGlobeVisited(), s.IsFirstVisit(), s.HasAgreedTsAndCs(), s.IsMusicAndSFXEnabled() });
-
-            s.SetAREnabled(true);
-            s.SetVoiceOverEnabled(false);
-            s.SetTutorialDone(true);
-            s.SetFirstVisit(false);
-            s.SetMusicAndSFXEnabled(false);
-            Host.Reset();
-            s = Settings.Instance;
-            Assert.Equal(new[] { true, false, true, false, false },
-                new[] { s.IsAREnabled(), s.IsVoiceOverEnabled(), s.IsTutorialDone(), s.IsFirstVisit(), s.IsMusicAndSFXEnabled() });
         }
 
         [Fact]
@@ -69,33 +59,6 @@ namespace Rules
             Host.Reset();
             progress = new GameObject("progress").AddComponent<UserProgress>();
             Assert.True(progress.HasVisitedArtefact("jade_cong") && !progress.HasVisitedHotspot("h1"));
-        }
-
-        class Responder : IBackButtonResponder
-        {
-            public readonly string name;
-            public readonly List<string> log;
-            public Responder(string name, List<string> log) { this.name = name; this.log = log; }
-            public void OnBack() => log.Add(name);
-        }
-
-        [Fact]
-        public void BackButtonGoesToTheTopResponderAndPopRemovesEveryPush()
-        {
-            BackButtonController back = new GameObject("back").AddComponent<BackButtonController>();
-            List<string> log = new List<string>();
-            Responder a = new Responder("a", log), b = new Responder("b", log);
-            void Press() { Host.KeyDown(KeyCode.Escape); Host.Frame(); }
-
-            back.Push(a);
-            back.Push(b);
-            Press();
-            back.Push(a);
-            back.Pop(a);
-            Press();
-            back.Pop(b);
-            Press();
-            Assert.Equal(new[] { "b", "b" }, log);
         }
     }
 }

@@ -108,10 +108,8 @@ namespace UnityEngine.Audio
 {
 	public class AudioMixer : Object
 	{
-		readonly Dictionary<string, float> m_Params = new Dictionary<string, float>
-		{
-			{ "MasterVolume", 0 }, { "SFXVolume", 0 }, { "MusicVolume", 0 }, { "ArtefactVolume", 0 }, { "VoiceOverVolume", 0 },
-		};
+		// The exposed parameters, which the host declares (Host.CreateMixer).
+		internal readonly Dictionary<string, float> m_Params = new Dictionary<string, float>();
 
 		public bool GetFloat(string name, out float value)
 		{

@@ -249,7 +249,6 @@ namespace UnityEngine
 			return Host.GetPrefab(path);
 		}
 
-		public static T Load<T>(string path) where T : Object => Load(path) as T;
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

@@ -18,7 +18,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { owner = this, root = routine, frame = Engine.frame };
+			var co = new Coroutine { owner = this, frame = Engine.frame };
 			co.stack.Push(routine);
 			Engine.coroutines.Add(co);
 			co.Step();
@@ -34,8 +34,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(string methodName) => Engine.Stop(c => ReferenceEquals(c.owner, this) && c.name == methodName);
-		public void StopCoroutine(IEnumerator routine) => Engine.Stop(c => ReferenceEquals(c.owner, this) && c.root == routine);
-		public void StopCoroutine(Coroutine routine) => Engine.Stop(c => c == routine);
 		public void StopAllCoroutines() => Engine.Stop(c => ReferenceEquals(c.owner, this));
 
 		public void Invoke(string methodName, float time) =>
@@ -54,7 +52,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal string name;
-		internal IEnumerator root;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal object wait;
 		internal double waitUntil;

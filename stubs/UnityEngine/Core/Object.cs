@@ -46,9 +46,7 @@ namespace UnityEngine
 		}
 
 		public static Object Instantiate(Object original) => Clone(original, null, false, default, default);
-		public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, default, default);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, default, default);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, default, default);
 
 		public static T FindObjectOfType<T>() where T : Object

@@ -101,7 +101,6 @@ namespace UnityEngine
 	{
 		public static float time => (float)Engine.time;
 		public static float deltaTime => Engine.deltaTime;
-		public static float unscaledDeltaTime => Engine.deltaTime;
 		public static float realtimeSinceStartup => (float)Engine.time;
 	}
 

@@ -36,18 +36,6 @@ namespace UnityEngine
 			set => localRotation = m_Parent != null ? Quaternion.Inverse(m_Parent.rotation) * value : value;
 		}
 
-		public Vector3 eulerAngles
-		{
-			get => rotation.eulerAngles;
-			set => rotation = Quaternion.Euler(value.x, value.y, value.z);
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get => localRotation.eulerAngles;
-			set => localRotation = Quaternion.Euler(value.x, value.y, value.z);
-		}
-
 		public Vector3 lossyScale => m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, localScale) : localScale;
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 up => rotation * Vector3.up;
@@ -65,18 +53,10 @@ namespace UnityEngine
 			return Vector3.Divide(Quaternion.Inverse(localRotation) * (p - localPosition), localScale);
 		}
 
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
 		public Vector3 InverseTransformVector(Vector3 v)
 		{
 			if (m_Parent != null) v = m_Parent.InverseTransformVector(v);
 			return Vector3.Divide(Quaternion.Inverse(localRotation) * v, localScale);
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			Vector3 d = worldPosition - position;
-			if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, Vector3.up);
 		}
 
 		public void SetParent(Transform p) => SetParent(p, true);

@@ -13,8 +13,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction> m_Calls = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { m_Calls.Add(call); }
-		public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
-		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		// A copy is invoked, so listeners may be added or removed while it runs.
 		public void Invoke()
@@ -31,7 +29,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
-		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		public void Invoke(T0 arg0)
 		{

@@ -25,7 +25,6 @@ namespace UnityEngine.Networking
 
 		protected virtual bool ReceiveData(byte[] data, int dataLength) { return true; }
 		protected virtual void CompleteContent() { }
-		protected virtual float GetProgress() { return 0; }
 		protected virtual byte[] GetData() { return null; }
 
 		internal bool Receive(byte[] data, int dataLength) { return ReceiveData(data, dataLength); }
@@ -51,10 +50,6 @@ namespace UnityEngine.Networking
 
 	public class DownloadHandlerScript : DownloadHandler
 	{
-		public DownloadHandlerScript()
-		{
-		}
-
 		// Each chunk is copied into this buffer before ReceiveData.
 		public DownloadHandlerScript(byte[] preallocatedBuffer)
 		{

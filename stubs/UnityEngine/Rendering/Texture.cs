@@ -43,11 +43,6 @@ namespace UnityEngine
 			return m_Pixels[Index(x, y)];
 		}
 
-		public void SetPixel(int x, int y, Color color)
-		{
-			m_Pixels[Index(x, y)] = color;
-		}
-
 		public Color[] GetPixels()
 		{
 			return (Color[])m_Pixels.Clone();

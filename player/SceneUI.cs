@@ -238,37 +238,23 @@ namespace Player
             Set(camera, "_overlay", new Texture2D(64, 16) { name = "CameraOverlay" });
         }
 
-        /// <summary>
-        /// The video overlay. No script of src/ opens it, so the scene does when a Video hotspot is
-        /// triggered; its close button hides it again.
-        /// </summary>
         void BuildVideo()
         {
-            GameObject panel = Node("VideoPanel", canvas, false);
-            PlayPauseToggle toggle = Node<PlayPauseToggle>("PlayPause", panel.transform);
+            Video video = Node<Video>("VideoScreen", canvas);
+            video.content = Node("VideoPanel", video.transform, false);
+            PlayPauseToggle toggle = Node<PlayPauseToggle>("PlayPause", video.content.transform);
             toggle.gameObject.AddComponent<CanvasGroup>();
-            toggle.video = panel.AddComponent<Video>();
+            toggle.video = video;
             toggle.play = Label("VideoPlayIcon", toggle.transform, "Play").gameObject;
             toggle.pause = Label("VideoPauseIcon", toggle.transform, "Pause").gameObject;
-            Btn("VideoCloseButton", panel.transform, "Close", () => panel.SetActive(false));
-            Hotspot.OnHotspotTriggered += type =>
-            {
-                if (type == HotspotType.Video)
-                {
-                    panel.SetActive(true);
-                }
-            };
+            Btn("VideoCloseButton", video.content.transform, "Close", video.Close);
         }
 
-        /// <summary>
-        /// The settings screen. No script of src/ opens it either: the scene shows it while the state
-        /// machine is in Settings.
-        /// </summary>
         void BuildSettings()
         {
-            GameObject panel = Node("SettingsPanel", canvas, false);
-            Transform p = panel.transform;
-            StateMachine.OnStateChange += () => panel.SetActive(StateMachine.Instance.IsCurrentState(StateMachine.State.Settings));
+            SettingsScreen screen = Node<SettingsScreen>("SettingsScreen", canvas);
+            screen.content = Node("SettingsPanel", screen.transform, false);
+            Transform p = screen.content.transform;
 
             AREnabledToggle ar = Node<AREnabledToggle>("ARSetting", p);
             ar.toggle = Tog("ARToggle", ar.transform, "AR", out ar.viewOn, out ar.viewOff);
@@ -299,15 +285,9 @@ namespace Player
             website.button = Btn("WebsiteButton", website.transform, "Website");
             Button downloadAll = Btn("DownloadAllButton", p, "Download all");
             downloadAll.gameObject.AddComponent<DownloadAllButton>().button = downloadAll;
-            // The cache maintenance of the download manager, which the app's debug console used to offer.
             Btn("DeleteCacheButton", p, "Delete downloads", () => AssetBundleDownloadManager.instance.DeleteLocalCache());
             Btn("CleanCacheButton", p, "Clean up downloads", () => AssetBundleDownloadManager.instance.CleanupCache());
-            Btn("SettingsCloseButton", p, "Close", () => StateMachine.Instance.ChangeToPreviousState());
-
-            // Nothing of src/ ends a reposition without AR either: the scene's button puts the model back.
-            GameObject done = Btn("RepositionDoneButton", canvas, "Place here", () => StateMachine.Instance.ChangeToPreviousState()).gameObject;
-            done.SetActive(false);
-            StateMachine.OnStateChange += () => done.SetActive(StateMachine.Instance.IsCurrentState(StateMachine.State.ArtefactRepositionNoAR));
+            Btn("SettingsCloseButton", p, "Close", screen.Close);
         }
 
         void BuildScreens()

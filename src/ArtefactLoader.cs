@@ -227,6 +227,7 @@ public class ArtefactLoader : MonoBehaviour
                 break;
             case StateMachine.State.ArtefactRepositionNoAR:
                 transition.PreviewMode();
+                RepositionNoAR();
                 break;
             case StateMachine.State.ArtefactRepositionVertical:
                 transition.PreviewMode();
@@ -680,6 +681,27 @@ public class ArtefactLoader : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
         transition.TransitionIn();
+    }
+
+    /// <summary>
+    /// Without AR the finger moves the model over the floor at the fixed spot's height, and the
+    /// release puts it there.
+    /// </summary>
+    void RepositionNoAR()
+    {
+        if (Input.GetMouseButton(0))
+        {
+            Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
+            float distance = (positionNoAR.y - ray.origin.y) / ray.direction.y;
+            if (distance > 0f)
+            {
+                transform.parent.position = ray.origin + ray.direction * distance;
+            }
+        }
+        if (Input.GetMouseButtonUp(0))
+        {
+            StateMachine.Instance.ChangeState(StateMachine.State.ArtefactExploration);
+        }
     }
 
     void RepositionStart()

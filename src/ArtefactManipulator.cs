@@ -3,6 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Touch control of the loaded model: a one-finger drag turns it about the vertical and a
 /// two-finger pinch scales it within the artefact's range. The scale slider's value is applied too.
+/// Without AR, a finger held still on the model starts its reposition (ArtefactLoader moves it).
 /// </summary>
 public class ArtefactManipulator : MonoBehaviour
 {
@@ -18,12 +19,19 @@ public class ArtefactManipulator : MonoBehaviour
     [SerializeField] float rotationSpeed = 0.3f;
     [SerializeField] float scaleSensitivity = 0.1f;
     [SerializeField] float scaleIncrementRate = 0.25f;
+    /// <summary>
+    /// Seconds a finger must stay on the model, within holdSlop pixels, to start a reposition.
+    /// </summary>
+    [SerializeField] float holdTime = 1f;
+    [SerializeField] float holdSlop = 20f;
 
     Artefact artefact;
     bool isDragging;
     Vector3 lastPosition;
     float pinchStartDistance;
     float pinchStartScale;
+    Vector3 holdPosition;
+    float holdStart = -1f;
 
     void Awake()
     {
@@ -72,6 +80,8 @@ public class ArtefactManipulator : MonoBehaviour
         if (Input.GetMouseButtonDown(0))
         {
             isDragging = !ScreenUtils.IsPointerOverUIObject();
+            holdPosition = Input.mousePosition;
+            holdStart = isDragging && state == StateMachine.State.ArtefactExploration && !Settings.Instance.IsAREnabled() && IsTouched() ? Time.time : -1f;
         }
         else if (isDragging && Input.GetMouseButton(0) && Input.mousePosition.x != lastPosition.x)
         {
@@ -83,6 +93,24 @@ public class ArtefactManipulator : MonoBehaviour
             }
         }
         lastPosition = Input.mousePosition;
+
+        if (!Input.GetMouseButton(0) || Vector3.Distance(Input.mousePosition, holdPosition) > holdSlop)
+        {
+            holdStart = -1f;
+        }
+        else if (holdStart >= 0f && Time.time - holdStart >= holdTime)
+        {
+            // The state the toolbar's reposition button enters without AR (ArtefactLoader.RepositionStart).
+            holdStart = -1f;
+            StateMachine.Instance.ChangeState(StateMachine.State.ArtefactRepositionNoAR);
+        }
+    }
+
+    bool IsTouched()
+    {
+        RaycastHit hit;
+        Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
+        return Physics.Raycast(ray, out hit, float.MaxValue) && hit.collider.GetComponentInParent<Artefact>() == artefact;
     }
 
     /// <summary>
@@ -91,6 +119,7 @@ public class ArtefactManipulator : MonoBehaviour
     void Pinch()
     {
         isDragging = false;
+        holdStart = -1f;
         float distance = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position);
         if (pinchStartDistance <= 0f)
         {

@@ -101,7 +101,8 @@ public class Hotspot : MonoBehaviour
     }
 
     /// <summary>
-    /// Only a hotspot that has an entry in the artefact's data is recorded and announced.
+    /// Only a hotspot that has an entry in the artefact's data is recorded and announced; a video
+    /// hotspot then opens the video screen.
     /// </summary>
     void Trigger(HotspotData data)
     {
@@ -111,6 +112,10 @@ public class Hotspot : MonoBehaviour
         if (OnHotspotTriggered != null)
         {
             OnHotspotTriggered(data.type);
+        }
+        if (data.type == HotspotType.Video)
+        {
+            StateMachine.Instance.ChangeState(StateMachine.State.Video);
         }
     }
 }

@@ -1,21 +1,59 @@
 using UnityEngine;
 
 /// <summary>
-/// A full-screen video that starts playing when shown; a tap pauses or resumes it. There is no
-/// decoder, so playing is the state alone.
+/// The video screen, shown while the state machine is in Video (a Video hotspot enters it): the
+/// video starts playing when shown and a tap pauses or resumes it; close and back return to the
+/// previous state. There is no decoder, so playing is the state alone.
 /// </summary>
-public class Video : MonoBehaviour
+public class Video : MonoBehaviour, IBackButtonResponder
 {
+    public GameObject content;
+
     public bool isPlaying { get; private set; }
 
-    void OnEnable()
+    void Start()
     {
-        isPlaying = true;
+        StateMachine.OnStateChange += OnStateChange;
+    }
+
+    void OnDestroy()
+    {
+        StateMachine.OnStateChange -= OnStateChange;
+    }
+
+    void OnStateChange()
+    {
+        bool open = StateMachine.Instance.IsCurrentState(StateMachine.State.Video);
+        if (open == content.activeSelf)
+        {
+            return;
+        }
+
+        content.SetActive(open);
+        isPlaying = open;
+        if (open)
+        {
+            Singleton<BackButtonController>.instance.Push(this);
+        }
+        else
+        {
+            Singleton<BackButtonController>.instance.Pop(this);
+        }
+    }
+
+    public void OnBack()
+    {
+        Close();
+    }
+
+    public void Close()
+    {
+        StateMachine.Instance.ChangeToPreviousState();
     }
 
     void Update()
     {
-        if (Input.GetMouseButtonDown(0))
+        if (content.activeSelf && Input.GetMouseButtonDown(0))
         {
             isPlaying = !isPlaying;
         }

@@ -7,16 +7,26 @@ namespace Jobs
 {
     public class ExplorationJobs : JobTest
     {
-        // Job 8: with the screen reader on, the toolbar has a reposition button; it moves the model
-        // without AR, and with the reader off the next toolbar drops it.
+        // Job 8: without AR a hold on the model moves it where the finger leaves it (the tutorial's
+        // first step); with the screen reader on, the toolbar's reposition button starts the same move,
+        // and with the reader off the next toolbar drops the button.
         [Fact]
         public void ScreenReaderAddsTheRepositionButton()
         {
-            string[] shown = Launch("reader on", Explore, "show", "tap RepositionButton", "wait 1", "show",
-                "reader off", "tap RepositionDoneButton", "wait 1", "show");
+            string[] shown = Launch("wait 4", "tap AgreeButton", "wait 8", "touch 540 1100", "wait 1.5", "show", "move 800 600",
+                "release", "wait 1", "show");
+            Assert.Contains("state: ArtefactRepositionNoAR (previous ArtefactExploration); tutorial: RepositionArtefactFinish", shown[0]);
+            Assert.Contains("state: ArtefactExploration (previous ArtefactRepositionNoAR); tutorial: RoateScaleArtefact", shown[1]);
+            Vector3 spot = Camera.main.WorldToScreenPoint(Find<ArtefactLoader>().transform.parent.position);
+            Assert.Equal(800f, spot.x, 0);
+            Assert.Equal(600f, spot.y, 0);
+
+            shown = Launch("reader on", "wait 4", "tap SkipTutorialButton", "answer Skip", "wait 1", "show", "tap RepositionButton",
+                "wait 1", "show", "reader off", "touch 300 700", "release", "wait 1", "show");
             Assert.Contains("RepositionButton \"Move\"", shown[0]);
             Assert.Contains("state: ArtefactRepositionNoAR", shown[1]);
             Assert.DoesNotContain("TorchButton", shown[1]);
+            Assert.Contains("state: ArtefactExploration (previous ArtefactRepositionNoAR)", shown[2]);
             Assert.Contains("TorchButton", shown[2]);
             Assert.DoesNotContain("RepositionButton", shown[2]);
         }
@@ -65,16 +75,20 @@ namespace Jobs
             Assert.True(File.Exists(Assert.Single(Host.SavedPhotos)));
         }
 
-        // Job 19: a video hotspot opens the video playing; a tap pauses it and shows the play icon.
+        // Job 19: a video hotspot opens the video screen playing; a tap on it pauses it and shows the
+        // play icon without triggering the hotspot again, and back closes it.
         [Fact]
         public void VideoPlaysAndATapPausesIt()
         {
             Prefs(("AgreedTsAndCs", 1), ("TutorialDone", 1));
             string[] shown = Launch("wait 4", "tap Terracotta Archer", "tap Terracotta Archer", "wait 6", "tap TorchButton",
-                "tap warrior_video", "wait 0.5", "show", "wait 2", "touch 540 960", "release", "wait 0.5", "show");
+                "tap warrior_video", "wait 0.5", "show", "wait 2", "tap warrior_video", "wait 0.5", "show", "back", "wait 1", "show");
+            Assert.Contains("state: Video", shown[0]);
             Assert.Contains("VideoPauseIcon: Pause", shown[0]);
             Assert.Contains("VideoPlayIcon: Play", shown[1]);
-            Assert.False(Find<Video>().isPlaying);
+            Assert.Single(Host.Analytics, e => e.Contains("id=warrior_video"));
+            Assert.Contains("state: ArtefactExploration (previous Video)", shown[2]);
+            Assert.DoesNotContain("VideoCloseButton", shown[2]);
         }
     }
 }

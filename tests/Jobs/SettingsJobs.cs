@@ -39,14 +39,17 @@ namespace Jobs
             Assert.Contains("state: Navigation", shown[4]);
         }
 
-        // Job 15: the credits open from the settings and close back to them.
+        // Job 15: the credits open from the settings and close back to them; the settings then close
+        // to the artefact.
         [Fact]
         public void CreditsOpenAndClose()
         {
-            string[] shown = Launch(Explore, "tap SettingsButton", "tap CreditsButton", "wait 1", "show", "tap CreditsCloseButton", "wait 1", "show");
+            string[] shown = Launch(Explore, "tap SettingsButton", "tap CreditsButton", "wait 1", "show", "tap CreditsCloseButton", "wait 1", "show",
+                "tap SettingsCloseButton", "wait 1", "show");
             Assert.Contains("CreditsPortrait: Credits: made by the museum team", shown[0]);
             Assert.Contains("state: Settings (previous Credits)", shown[1]);
             Assert.DoesNotContain("CreditsPortrait", shown[1]);
+            Assert.Contains("state: ArtefactExploration (previous Settings)", shown[2]);
         }
 
         // Job 18: a visited artefact is remembered by the next launch (its marker and its "new"

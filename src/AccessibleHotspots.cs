@@ -71,6 +71,7 @@ public class AccessibleHotspots : MonoBehaviour
 			case StateMachine.State.ArtefactSynopsis:
 			case StateMachine.State.Camera:
 			case StateMachine.State.Settings:
+			case StateMachine.State.Video:
 			case StateMachine.State.XRay:
 			case StateMachine.State.Restoration:
 				// The flag is set even when the overlay was already hidden, so it will show on the

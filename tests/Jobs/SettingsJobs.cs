@@ -39,13 +39,13 @@ namespace Jobs
             Assert.Contains("state: Navigation", shown[4]);
         }
 
-        // Job 15: the credits open from the settings and close back to them; the settings then close
-        // to the artefact.
+        // Job 15: the credits open from the settings and close back to them; back then closes the
+        // settings to the artefact.
         [Fact]
         public void CreditsOpenAndClose()
         {
             string[] shown = Launch(Explore, "tap SettingsButton", "tap CreditsButton", "wait 1", "show", "tap CreditsCloseButton", "wait 1", "show",
-                "tap SettingsCloseButton", "wait 1", "show");
+                "back", "wait 1", "show");
             Assert.Contains("CreditsPortrait: Credits: made by the museum team", shown[0]);
             Assert.Contains("state: Settings (previous Credits)", shown[1]);
             Assert.DoesNotContain("CreditsPortrait", shown[1]);

@@ -64,6 +64,13 @@ namespace Rules
             Go(S.ArtefactSynopsis, S.ArtefactExploration, S.Settings, S.ArtefactExploration);
             Host.RunSeconds(1f);
             Assert.Equal(T.Globe, t.currentState);
+
+            // Asking for the globe at this last step ends the tutorial.
+            Navigation navigation = Make<Navigation>("navigation");
+            navigation.navigationUI = new UnityEngine.GameObject("ui");
+            navigation.gameObject.SetActive(true);
+            navigation.LoadGlobe();
+            Assert.True(Settings.Instance.IsTutorialDone());
         }
     }
 }

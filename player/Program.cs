@@ -80,6 +80,7 @@ namespace Player
                 case "move": Host.TouchMove(Number(words[1]), Number(words[2])); break;
                 case "release": Host.TouchUp(); break;
                 case "pinch": Pinch(Number(words[1])); break;
+                case "drag": Drag(string.Join(" ", words, 1, words.Length - 3), new Vector2(Number(words[words.Length - 2]), Number(words[words.Length - 1]))); break;
                 case "wait": Host.RunSeconds(Number(words[1])); break;
                 case "back": Host.KeyDown(KeyCode.Escape); break;
                 case "pause": Host.Pause(); break;
@@ -174,6 +175,26 @@ namespace Player
                 Host.Frame();
             }
             Host.SetTouches();
+        }
+
+        /// <summary>
+        /// A finger drag by delta pixels on a scroll view (or an item on it): the finger stays down for the next
+        /// frame, so the view moves on while it is held, and lifts over the UI in the frame after (no tap on the
+        /// globe behind it).
+        /// </summary>
+        static void Drag(string name, Vector2 delta)
+        {
+            GameObject go = Resolve(name);
+            if (go == null)
+            {
+                Console.WriteLine("nothing is called " + name);
+                return;
+            }
+            Host.TouchDown(Screen.width / 2f, Screen.height / 2f);
+            Host.Drag(go, delta);
+            Host.Frame();
+            Host.PointerOverUI = true;
+            Host.TouchUp();
         }
 
         static void Device(string what, string value)
@@ -332,7 +353,8 @@ namespace Player
                 return null;
             }
             Toggle toggle = control as Toggle;
-            string text = t.name + (toggle == null ? "" : toggle.isOn ? " [on]" : " [off]") + (control.enabled && control.interactable ? "" : " (disabled)");
+            string text = t.name + (toggle == null ? "" : toggle.isOn ? " [on]" : " [off]") + (control.enabled && control.interactable ? "" : " (disabled)")
+                + (t.localScale.x == 1f ? "" : " (scale " + t.localScale.x.ToString("F3", CultureInfo.InvariantCulture) + ")");
             foreach (Transform child in new[] { t }.Concat(t.Cast<Transform>()))
             {
                 Text label = child.GetComponent<Text>();

@@ -58,6 +58,13 @@ public class ApplicationController : Singleton<ApplicationController> {
 		_lastHeight = Screen.height;
 	}
 
+	void Start() {
+		// With AR saved on, the support check runs once at launch, and a failed one turns AR off.
+		if (Settings.Instance.IsAREnabled()) {
+			CheckARCoreSupport(false, delegate (bool supported) { if (!supported) Settings.Instance.SetAREnabled(false); });
+		}
+	}
+
 	protected void Update() {
 		
 		// Size is polled each frame, and a width/height swap counts as an orientation change.

@@ -73,6 +73,7 @@ public class ScaleUI : MonoBehaviour{
     /// </summary>
     public void SetScaleValues (Artefact a) {
         artefact = a;
+        artefactManipulator = a.GetComponent <ArtefactManipulator> ();
         slider.maxValue = a.scaleMax;
         slider.minValue = a.scaleMin;
          

@@ -121,7 +121,11 @@ namespace Stubs
 		public static void KeyDown(KeyCode k) => UnityEngine.Input.pendingKeys.Add(k);
 
 		public static void Pause() => Engine.Pause(true);
-		public static void Resume() => Engine.Pause(false);
+		public static void Resume()
+		{
+			resumedAt = Time.time;
+			Engine.Pause(false);
+		}
 
 		// An asset outside the scene: it and anything under it get no messages and are never found.
 		public static GameObject CreatePrefab(string name) => new GameObject(name, true);

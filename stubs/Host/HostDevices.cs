@@ -14,6 +14,8 @@ namespace Stubs
 		public static ApkAvailabilityStatus ArCoreApk = ApkAvailabilityStatus.SupportedInstalled;
 		public static ApkInstallationStatus ArCoreInstallAnswer = ApkInstallationStatus.Success;
 		public static bool ArCoreTracking = true;
+		// When the app last resumed: ARCore tracks again a second after it.
+		internal static float resumedAt = float.NegativeInfinity;
 		// Height of the detected floor plane; null = no plane.
 		public static float? FloorY = 0f;
 		public static bool CameraPermission = true, StoragePermission = true;
@@ -70,6 +72,7 @@ namespace Stubs
 			ArCoreApk = ApkAvailabilityStatus.SupportedInstalled;
 			ArCoreInstallAnswer = ApkInstallationStatus.Success;
 			ArCoreTracking = true;
+			resumedAt = float.NegativeInfinity;
 			FloorY = 0f;
 			CameraPermission = StoragePermission = PermissionAnswer = true;
 			SettingsIntents.Clear();

@@ -40,7 +40,8 @@ namespace GoogleARCore
 			{
 				if (Host.ArCoreApk != ApkAvailabilityStatus.SupportedInstalled) return SessionStatus.ErrorApkNotAvailable;
 				if (!Host.CameraPermission) return SessionStatus.ErrorPermissionNotGranted;
-				return Host.ArCoreTracking ? SessionStatus.Tracking : SessionStatus.NotTracking;
+				// After a resume the session needs a moment to find its planes again.
+				return Host.ArCoreTracking && Time.time >= Host.resumedAt + 1f ? SessionStatus.Tracking : SessionStatus.NotTracking;
 			}
 		}
 

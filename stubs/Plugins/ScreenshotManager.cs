@@ -1,5 +1,6 @@
 // Stand-in for the ScreenshotManager plug-in: writes the image to persistentDataPath/Gallery/<album>/<name>.<type>
-// (recorded in Host.SavedPhotos), then raises OnScreenshotSaved with its path in a later frame (empty on failure).
+// (recorded in Host.SavedPhotos) when the storage permission is granted, then raises OnScreenshotSaved with its path
+// in a later frame (empty on failure).
 using System;
 using System.IO;
 using Stubs;
@@ -14,6 +15,7 @@ public static class ScreenshotManager
 		string path;
 		try
 		{
+			if (!Host.StoragePermission) throw new UnauthorizedAccessException("the storage permission is denied");
 			string folder = Path.Combine(Application.persistentDataPath, "Gallery", albumName);
 			Directory.CreateDirectory(folder);
 			path = Path.Combine(folder, fileName + "." + fileType);

@@ -52,16 +52,18 @@ namespace Jobs
             Assert.Equal(new[] { "https://example.org/nile-valley-museum", "https://example.org/civilisations" }, Host.OpenedURLs);
         }
 
-        // Job 11: a photo is taken and saved, its thumbnail opens full screen, and close steps back
-        // to the camera and then to the artefact.
+        // Job 11: a photo is taken and saved (not without the storage permission), its thumbnail opens
+        // full screen, and close steps back to the camera and then to the artefact.
         [Fact]
         public void PhotoIsSavedAndShownFullScreen()
         {
-            string[] shown = Launch(Explore, "tap CameraButton", "tap CaptureButton", "wait 1", "show", "tap PhotoSavedButton",
+            string[] shown = Launch(Explore, "tap CameraButton", "device storage denied", "tap CaptureButton", "wait 1", "show",
+                "device storage granted", "tap CaptureButton", "wait 1", "show", "tap PhotoSavedButton",
                 "wait 1", "show", "tap CameraCloseButton", "wait 1", "tap CameraCloseButton", "wait 1", "show");
-            Assert.Contains("PhotoSavedButton \"Photo saved\"", shown[0]);
-            Assert.DoesNotContain("CaptureButton", shown[1]);
-            Assert.Contains("state: ArtefactExploration (previous Camera)", shown[2]);
+            Assert.DoesNotContain("PhotoSavedButton", shown[0]);
+            Assert.Contains("PhotoSavedButton \"Photo saved\"", shown[1]);
+            Assert.DoesNotContain("CaptureButton", shown[2]);
+            Assert.Contains("state: ArtefactExploration (previous Camera)", shown[3]);
             Assert.True(File.Exists(Assert.Single(Host.SavedPhotos)));
         }
 

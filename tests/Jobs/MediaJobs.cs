@@ -53,11 +53,9 @@ namespace Jobs
         [Fact]
         public void ButtonBouncesWhenPressed()
         {
-            Launch(Explore, "tap TorchButton");
-            Transform torch = Named("TorchButton").transform;
-            Assert.InRange(torch.localScale.x, 1.01f, 1.03f);
-            Host.RunSeconds(0.5f);
-            Assert.Equal(1f, torch.localScale.x);
+            string[] shown = Launch(Explore, "tap TorchButton", "show", "wait 0.5", "show");
+            Assert.Contains("TorchButton (scale 1.020)", shown[0]);
+            Assert.DoesNotContain("(scale", shown[1]);
         }
     }
 }

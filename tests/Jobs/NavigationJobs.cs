@@ -6,20 +6,23 @@ namespace Jobs
     public class NavigationJobs : JobTest
     {
         // Job 7: the globe lists the themes and the current artefact with its marker pinned; next
-        // steps to the following artefact, a theme expands to its artefacts, a marker tapped once is
-        // focused and tapped again loads its artefact.
+        // steps to the following artefact, a theme expands to its artefacts, which a drag scrolls, a
+        // marker tapped once is focused and tapped again loads its artefact.
         [Fact]
         public void GlobeStepsThroughArtefactsAndLoadsATappedMarker()
         {
             Prefs(("AgreedTsAndCs", 1), ("TutorialDone", 1));
-            string[] shown = Launch("wait 4", "show", "tap InfoNextButton", "wait 1", "show", "tap OpenThemeButton", "wait 1", "show",
-                "tap BackToThemesButton", "wait 1", "tap Viking Sword", "wait 1", "show", "tap Viking Sword", "wait 3", "show");
+            string[] shown = Launch("wait 4", "show", "tap InfoNextButton", "wait 1", "show", "tap OpenThemeButton", "wait 1",
+                "drag ArtefactCarousel 0 -300", "wait 2", "show", "tap BackToThemesButton", "wait 1", "tap Viking Sword", "wait 1", "show",
+                "tap Viking Sword", "wait 3", "show");
             Assert.Contains("EpisodeLabel: WARRIORS AND RULERS", shown[0]);
             Assert.Contains("InfoTitle \"PAINTED COFFIN OF A PRIESTESS\"", shown[0]);
             Assert.Contains("Painted Coffin of a Priestess (new) with pin", shown[0]);
             Assert.Contains("InfoCount: 2 of 7", shown[1]);
             Assert.Contains("Heart Scarab (new) with pin", shown[1]);
             Assert.Contains("ArtefactLabel: JADE CONG", shown[2]);
+            Assert.Contains("Jade Cong (new) with pin", shown[2]);
+            Assert.Contains("carouselScroll", shown[2]);
             Assert.Contains("InfoTitle \"VIKING SWORD\"", shown[3]);
             Assert.Contains("Viking Sword (new) with pin", shown[3]);
             Assert.Contains("state: ArtefactInfo", shown[4]);

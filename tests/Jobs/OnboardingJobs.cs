@@ -62,8 +62,7 @@ namespace Jobs
         {
             Prefs(("AgreedTsAndCs", 1), ("AREnabled", 1));
             string[] shown = Launch("wait 4", "tap SkipTutorialButton", "show", "answer Keep going", "wait 1", "show",
-                "tap SkipTutorialButton", "answer Skip", "wait 1", "tap SettingsButton",
-                "tap ARToggle", "wait 0.5", "tap ARToggle", "wait 0.5", // off and on: this run's ARCore check
+                "tap SkipTutorialButton", "answer Skip", "wait 1", "touch 540 600", "release", "wait 5", "tap SettingsButton",
                 "tap RestartTutorialButton", "tap SettingsCloseButton", "wait 20", "show",
                 "touch 540 600", "wait 1.2", "release", "wait 1", // hold to place
                 "touch 200 300", "wait 1.2", "move 250 300", "wait 0.2", "release", "wait 1", // hold the floor to move it

@@ -5,19 +5,23 @@ namespace Jobs
 {
     public class PlacementJobs : JobTest
     {
-        // Job 5: with AR on, resuming restarts surface detection; the floor found, a touch previews
-        // the model and holding places it on the floor (the globe, whose screen then opens).
+        // Job 5: a launch with AR saved on checks ARCore and waits for a floor touch; resuming restarts
+        // surface detection until tracking is back; the floor found, a touch previews the model and
+        // holding places it on the floor (the globe, whose screen then opens). A failed check turns AR off.
         [Fact]
         public void ArPlacementAfterResumeFindsTheFloorAndHoldPlaces()
         {
-            string[] shown = Launch(Explore, "tap SettingsButton", "tap ARToggle", "wait 1", "tap SettingsCloseButton", "wait 1",
-                "device tracking none", "pause", "resume", "wait 1", "show", "device tracking -1.2", "wait 1", "show",
+            Prefs(("AgreedTsAndCs", 1), ("TutorialDone", 1), ("AREnabled", 1));
+            string[] shown = Launch("wait 4", "show", "touch 540 600", "release", "wait 1", "pause", "resume", "show", "wait 1", "show",
                 "touch 540 600", "wait 0.5", "show", "wait 1", "release", "wait 1", "show");
-            Assert.Contains("state: SurfaceDetection", shown[0]);
-            Assert.Contains("state: SurfaceDetected", shown[1]);
-            Assert.Contains("state: ArtefactPreview", shown[2]);
-            Assert.Contains("state: Navigation", shown[3]);
-            Assert.Equal(-1.2f, Find<ArtefactLoader>().transform.parent.position.y, 3);
+            Assert.Contains("state: SurfaceDetected", shown[0]);
+            Assert.Contains("state: SurfaceDetection", shown[1]);
+            Assert.Contains("state: SurfaceDetected", shown[2]);
+            Assert.Contains("state: ArtefactPreview", shown[3]);
+            Assert.Contains("state: Navigation", shown[4]);
+            Assert.Equal(-1.2f, Find<Artefact>().GetBounds().min.y, 3);
+            Launch("device arcore UnsupportedDeviceNotCapable", "wait 1");
+            Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("AREnabled"));
         }
 
         // Job 12: a pinch and the +, − and original-size buttons scale the model and its label; the
@@ -33,13 +37,15 @@ namespace Jobs
         }
 
         // Job 23: the artefact-creator scene puts its artefact in exploration with every hotspot
-        // shown, and a pinch sets its scale slider.
+        // shown, and a pinch and its scale buttons set the label.
         [Fact]
         public void CreatorSceneShowsHotspotsAndScales()
         {
-            string[] shown = LaunchCreator("wait 1", "pinch 1.5", "show");
+            string[] shown = LaunchCreator("wait 1", "pinch 1.5", "show", "tap ScalePlusButton", "show",
+                "tap OriginalSizeButton", "show", "tap ScaleMinusButton", "show");
             Assert.Contains("state: ArtefactExploration", shown[0]);
-            Assert.Contains("ScaleLabel: 1.50x", shown[0]);
+            Assert.Equal(new[] { "1.50x", "1.60x", "1.00x", "0.90x" }, shown.Select(s => s.Split("ScaleLabel: ")[1].Substring(0, 5)));
+            Assert.DoesNotContain("[Error]", string.Concat(shown));
             Assert.Equal(3, Find<Artefact>().GetComponentsInChildren<Hotspot>().Count(h => h.GetComponent<UnityEngine.Renderer>().enabled));
         }
     }

@@ -57,10 +57,6 @@ namespace Jobs
 
         protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
-        // An active object of the scene by name.
-        protected static GameObject Named(string name) =>
-            UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).First(g => g.name == name);
-
         public void Dispose()
         {
             Host.Reset();

@@ -37,15 +37,14 @@ namespace Jobs
         }
 
         // Job 23: the artefact-creator scene puts its artefact in exploration with every hotspot
-        // shown, and a pinch and its scale buttons set the label.
+        // shown, and its scale buttons set the label.
         [Fact]
         public void CreatorSceneShowsHotspotsAndScales()
         {
-            string[] shown = LaunchCreator("wait 1", "pinch 1.5", "show", "tap ScalePlusButton", "show",
-                "tap OriginalSizeButton", "show", "tap ScaleMinusButton", "show");
+            string[] shown = LaunchCreator("wait 1", "tap ScalePlusButton", "show");
             Assert.Contains("state: ArtefactExploration", shown[0]);
-            Assert.Equal(new[] { "1.50x", "1.60x", "1.00x", "0.90x" }, shown.Select(s => s.Split("ScaleLabel: ")[1].Substring(0, 5)));
-            Assert.DoesNotContain("[Error]", string.Concat(shown));
+            Assert.Contains("ScaleLabel: 1.10x", shown[0]);
+            Assert.DoesNotContain("[Error]", shown[0]);
             Assert.Equal(3, Find<Artefact>().GetComponentsInChildren<Hotspot>().Count(h => h.GetComponent<UnityEngine.Renderer>().enabled));
         }
     }

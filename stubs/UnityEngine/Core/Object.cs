@@ -31,7 +31,6 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) => !(a == b);
 		public override bool Equals(object o) => o is Object x ? this == x : o == null && IsNull(this);
 		public override int GetHashCode() => base.GetHashCode();
-		public override string ToString() => name + " (" + GetType().FullName + ")";
 
 		public static void Destroy(Object obj) => Destroy(obj, 0f);
 
@@ -238,11 +237,9 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>()
 		{
-			T[] all = GetComponentsInChildren<T>();
+			T[] all = GetComponentsInChildren<T>(false);
 			return all.Length > 0 ? all[0] : default;
 		}
-
-		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
@@ -312,7 +309,6 @@ namespace UnityEngine
 		public Transform transform => m_GameObject.transform;
 
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
-		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 		public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);

@@ -47,8 +47,6 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
-
 		// Distance along the ray to where it enters the collider; rays starting inside miss.
 		internal virtual bool Intersect(Ray ray, out float distance)
 		{
@@ -59,14 +57,13 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
-		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 
 		internal override bool Intersect(Ray ray, out float distance)
 		{
 			Vector3 s = transform.lossyScale;
 			float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-			Vector3 oc = ray.origin - transform.TransformPoint(center);
+			Vector3 oc = ray.origin - transform.position;
 			float b = Vector3.Dot(oc, ray.direction), disc = b * b - (Vector3.Dot(oc, oc) - r * r);
 			distance = disc < 0f ? -1f : -b - (float)Math.Sqrt(disc);
 			return distance >= 0f;
@@ -75,15 +72,12 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public Vector3 size { get; set; } = Vector3.one;
-
 		internal override bool Intersect(Ray ray, out float distance)
 		{
 			// In local space the ray is o + d t with the same t as in world space.
-			Vector3 lo = transform.InverseTransformPoint(ray.origin) - center;
+			Vector3 lo = transform.InverseTransformPoint(ray.origin);
 			Vector3 ld = transform.InverseTransformVector(ray.direction);
-			float[] o = { lo.x, lo.y, lo.z }, d = { ld.x, ld.y, ld.z }, h = { size.x / 2f, size.y / 2f, size.z / 2f };
+			float[] o = { lo.x, lo.y, lo.z }, d = { ld.x, ld.y, ld.z }, h = { 0.5f, 0.5f, 0.5f };
 			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
 			for (int i = 0; i < 3; i++)
 			{
@@ -138,7 +132,7 @@ namespace UnityEngine
 				if (go.destroyed || !go.activeInHierarchy || go.IsAsset || (layerMask & (1 << go.layer)) == 0) continue;
 				foreach (Component c in go.components)
 				{
-					if (c is Collider col && col.enabled && col.Intersect(ray, out float d) && d <= maxDistance)
+					if (c is Collider col && col.Intersect(ray, out float d) && d <= maxDistance)
 					{
 						hits.Add(new RaycastHit { point = ray.origin + ray.direction * d, distance = d, collider = col });
 					}

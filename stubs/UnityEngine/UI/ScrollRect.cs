@@ -31,7 +31,7 @@ namespace UnityEngine.UI
 
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } }
 
-		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
+		public Vector2 velocity { get { return m_Velocity; } }
 
 		public Vector2 normalizedPosition { get { return m_Position; } set { SetPosition(value); } }
 

@@ -300,7 +300,7 @@ namespace Player
             AudioManager audio = UnityEngine.Object.FindObjectOfType<AudioManager>();
             if (audio != null && audio.audioMixer != null)
             {
-                Print("mixer", new[] { "MasterVolume", "SFXVolume", "MusicVolume", "ArtefactVolume", "VoiceOverVolume" }.Where(p =>
+                Print("mixer", Scene.MixerParameters.Where(p =>
                 {
                     float db;
                     return audio.audioMixer.GetFloat(p, out db) && db < -80f;

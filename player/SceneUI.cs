@@ -27,7 +27,8 @@ namespace Player
             return button.transform.GetChild(0).GetComponent<Text>();
         }
 
-        void BuildUI(Navigation navigation)
+        /// <summary> Builds the canvas; returns the tutorial panel, inactive. </summary>
+        TutorialUI BuildUI(Navigation navigation)
         {
             canvas = (RectTransform)Root("Canvas").transform;
             canvas.sizeDelta = new Vector2(Screen.width, Screen.height);
@@ -41,7 +42,7 @@ namespace Player
             BuildVideo();
             BuildSettings();
             BuildScreens();
-            BuildTutorial();
+            return BuildTutorial();
         }
 
         T Carousel<T>(string name, Transform parent, GameObject prefab, Carousel.Direction direction, float itemSize) where T : Carousel
@@ -324,9 +325,9 @@ namespace Player
             Btn("DownloadAllCloseButton", all.content.transform, "Close", all.Close);
         }
 
-        void BuildTutorial()
+        TutorialUI BuildTutorial()
         {
-            TutorialUI tutorial = Node<TutorialUI>("TutorialUI", canvas);
+            TutorialUI tutorial = Node("TutorialUI", canvas, false).AddComponent<TutorialUI>();
             tutorial.content = Group("TutorialContent", tutorial.transform).gameObject;
             tutorial.tipLabel = Label("TutorialTip", tutorial.content.transform).gameObject;
             Button skip = Btn("SkipTutorialButton", tutorial.content.transform, "", tutorial.SkipTutorial);
@@ -345,6 +346,7 @@ namespace Player
                     f.SetValue(tutorial.tutorialAudio, Host.CreateClip("vo_" + f.Name, 4f));
                 }
             }
+            return tutorial;
         }
     }
 }

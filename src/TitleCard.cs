@@ -288,8 +288,9 @@ public class TitleCard : MonoBehaviour, IBackButtonResponder
         gameObject.SetActive(false);
 
         // Moves to exploration unless the hide came from opening the synopsis or starting surface
-        // detection.
-        if (!StateMachine.Instance.IsCurrentState(StateMachine.State.ArtefactSynopsis) && !StateMachine.Instance.IsCurrentState(StateMachine.State.SurfaceDetection))
+        // detection, which may have found the floor before the fade ends.
+        if (!StateMachine.Instance.IsCurrentState(StateMachine.State.ArtefactSynopsis) && !StateMachine.Instance.IsCurrentState(StateMachine.State.SurfaceDetection)
+            && !StateMachine.Instance.IsCurrentState(StateMachine.State.SurfaceDetected))
         {
             StateMachine.Instance.ChangeState(StateMachine.State.ArtefactExploration);
         }

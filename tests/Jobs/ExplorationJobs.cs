@@ -21,7 +21,7 @@ namespace Jobs
             Assert.Equal(800f, spot.x, 0);
             Assert.Equal(600f, spot.y, 0);
 
-            shown = Launch("reader on", "wait 4", "tap SkipTutorialButton", "answer Skip", "wait 1", "show", "tap RepositionButton",
+            shown = Launch("reader on", "wait 6", "tap SkipTutorialButton", "answer Skip", "wait 1", "show", "tap RepositionButton",
                 "wait 1", "show", "reader off", "touch 300 700", "release", "wait 1", "show");
             Assert.Contains("RepositionButton \"Move\"", shown[0]);
             Assert.Contains("state: ArtefactRepositionNoAR", shown[1]);

@@ -13,7 +13,7 @@ namespace Jobs
     public abstract class JobTest : IDisposable
     {
         // A first launch that agrees to the terms, skips the tutorial and explores the first artefact.
-        protected const string Explore = "wait 4\ntap AgreeButton\ntap SkipTutorialButton\nanswer Skip\nwait 1";
+        protected const string Explore = "wait 4\ntap AgreeButton\nwait 3\ntap SkipTutorialButton\nanswer Skip\nwait 1";
 
         protected readonly string folder = Path.Combine(Path.GetTempPath(), "tests-jobs-" + Guid.NewGuid().ToString("N"));
 

@@ -12,7 +12,7 @@ namespace Jobs
         public void GlobeStepsThroughArtefactsAndLoadsATappedMarker()
         {
             Prefs(("AgreedTsAndCs", 1), ("TutorialDone", 1));
-            string[] shown = Launch("wait 4", "show", "tap InfoNextButton", "wait 1", "show", "tap OpenThemeButton", "wait 1",
+            string[] shown = Launch("wait 6", "show", "tap InfoNextButton", "wait 1", "show", "tap OpenThemeButton", "wait 1",
                 "drag ArtefactCarousel 0 -300", "wait 2", "show", "tap BackToThemesButton", "wait 1", "tap Viking Sword", "wait 1", "show",
                 "tap Viking Sword", "wait 3", "show");
             Assert.Contains("EpisodeLabel: WARRIORS AND RULERS", shown[0]);

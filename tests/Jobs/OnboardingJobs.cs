@@ -7,20 +7,25 @@ namespace Jobs
 {
     public class OnboardingJobs : JobTest
     {
-        // Job 1: after the intro the terms open on first launch; Disagree quits, Agree is stored and
-        // the next launch goes past them.
+        // Job 1: after the intro the terms open on first launch, with nothing loaded or speaking behind
+        // them; Disagree quits, Agree is stored and starts the tutorial, and the next launch goes past them.
         [Fact]
         public void TermsOpenAfterIntroUntilAgreed()
         {
             string[] shown = Launch("wait 2", "show", "wait 2", "show", "tap DisagreeButton");
             Assert.Contains("IntroPlaceholder", shown[0]);
             Assert.DoesNotContain("AgreeButton", shown[0]);
+            Assert.Contains("state: OnBoarding (previous Off); tutorial: not started", shown[1]);
             Assert.Contains("AgreeButton \"Agree\"", shown[1]);
             Assert.DoesNotContain("IntroPlaceholder", shown[1]);
+            Assert.DoesNotContain("sounds:", shown[1]);
+            Assert.Null(Find<Artefact>());
             Assert.True(Host.QuitRequested);
 
-            Launch("wait 4", "tap AgreeButton", "wait 1");
+            shown = Launch("wait 4", "tap AgreeButton", "wait 4", "show");
             Assert.Equal(1, PlayerPrefs.GetInt("AgreedTsAndCs"));
+            Assert.Contains("tutorial: RepositionArtefactStart", shown[0]);
+            Assert.Contains("TutorialTip:", shown[0]);
 
             shown = Launch("wait 4", "show");
             Assert.DoesNotContain("AgreeButton", shown[0]);

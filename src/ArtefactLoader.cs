@@ -487,7 +487,7 @@ public class ArtefactLoader : MonoBehaviour
         {
             // TransitionOut returns its duration. The next model is created only after the fade
             // ends, and InstantiateArtefact then destroys the faded one along with any other
-            // children.
+            // children (or, asked for the same id, shows it again).
             float time = transition.TransitionOut();
             Globe globe = a.GetComponent<Globe>();
             if (globe != null)
@@ -501,9 +501,9 @@ public class ArtefactLoader : MonoBehaviour
 
     void InstantiateArtefact(bool changeState = false, bool isFirstLoad = false)
     {
-        // Asking for the id that is already loaded does nothing, so a reload of the same exhibit
-        // never fades or re-instantiates.
-        if (_loadedArtefact == targetArtefact) { return; }
+        // Asking for the id that is already loaded shows that model again instead of re-instantiating
+        // it (while it is still loading, ShowLoadedArtefact returns and the load shows it).
+        if (_loadedArtefact == targetArtefact) { ShowLoadedArtefact(changeState); return; }
         if (!string.IsNullOrEmpty(_loadedArtefact))
         {
             Singleton<AssetLoader>.instance.UnloadArtefact(_loadedArtefact);
@@ -519,6 +519,13 @@ public class ArtefactLoader : MonoBehaviour
 
         Singleton<AssetLoader>.instance.LoadArtefact(targetArtefact, transform, (bool success, Artefact artefact) => {
             this.artefact = artefact;
+            // A failed load leaves nothing loaded, so the id is cleared and can be asked for again.
+            if (!success)
+            {
+                isLoadingArtefact = false;
+                _loadedArtefact = null;
+                return;
+            }
 
             // Data passed in through LoadNewArtefact is kept. A lookup by id happens only when
             // none was given and the model is not a globe.
@@ -603,7 +610,6 @@ public class ArtefactLoader : MonoBehaviour
 
         if (Input.GetMouseButtonUp(0))
         {
-            isPlacementReady = true;
             PositionArtefactInPreview();
             if (isPlacementReady) 
             {
@@ -811,9 +817,8 @@ public class ArtefactLoader : MonoBehaviour
             {
                 GameObject hitObject = hit.collider.gameObject;
 
-                // A hit counts when the ray hits any collider in range while an Artefact exists
-                // under this object. The collider that was hit is not compared.
-                Artefact hitArtefact = base.gameObject.GetComponentInChildren<Artefact>();
+                // A hit counts only when the collider that was hit belongs to an Artefact.
+                Artefact hitArtefact = hitObject.GetComponentInParent<Artefact>();
                 if (hitArtefact != null) 
                 {
                     return true;

@@ -27,6 +27,11 @@ namespace Jobs
             Assert.Contains("Viking Sword (new) with pin", shown[3]);
             Assert.Contains("state: ArtefactInfo", shown[4]);
             Assert.Contains("CardTitle: VIKING SWORD", shown[4]);
+
+            // Asked for again, the loaded artefact fades back in instead of staying faded out in reload.
+            Find<Navigation>().LoadNewArtefact("viking_sword", AssetLoader.instance.GetArtefactDataForID("viking_sword"));
+            Stubs.Host.RunSeconds(3f);
+            Assert.Equal((StateMachine.State.ArtefactInfo, 1f), (StateMachine.Instance.currentState, Find<ArtefactTransition>().fade));
         }
 
         // Job 21: turning the device swaps the portrait and landscape layouts and widens the

@@ -66,7 +66,7 @@ namespace Jobs
         {
             Prefs(("AgreedTsAndCs", 1), ("AREnabled", 1));
             string[] shown = Launch("wait 4", "tap SkipTutorialButton", "show", "answer Keep going", "wait 1", "show",
-                "tap SkipTutorialButton", "answer Skip", "wait 1", "touch 540 600", "release", "wait 5", "tap SettingsButton",
+                "tap SkipTutorialButton", "answer Skip", "wait 1", "touch 540 600", "wait 1.2", "release", "wait 5", "tap SettingsButton",
                 "tap RestartTutorialButton", "tap SettingsCloseButton", "wait 20", "show",
                 "touch 540 600", "wait 1.2", "release", "wait 1", "show"); // hold to place
             Assert.Contains("dialog: Skip the tutorial?", shown[0]);

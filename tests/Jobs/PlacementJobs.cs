@@ -1,4 +1,6 @@
 using System.Linq;
+using Stubs;
+using UnityEngine;
 using Xunit;
 
 namespace Jobs
@@ -20,6 +22,12 @@ namespace Jobs
             Assert.Contains("state: ArtefactPreview", shown[3]);
             Assert.Contains("state: Navigation", shown[4]);
             Assert.Equal(-1.2f, Find<Artefact>().GetBounds().min.y, 3);
+            // A hold on the floor beside the globe starts a reposition, though the floor has a collider.
+            Transform floor = new GameObject("Floor").AddComponent<BoxCollider>().transform;
+            (floor.position, floor.localScale) = (new Vector3(0f, -1.25f, 0f), new Vector3(20f, 0.1f, 20f));
+            Host.TouchDown(540, 300);
+            Host.RunSeconds(1.5f);
+            Assert.Equal(StateMachine.State.ArtefactReposition, StateMachine.Instance.currentState);
             Launch("device arcore UnsupportedDeviceNotCapable", "wait 1");
             Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("AREnabled"));
         }

@@ -57,8 +57,6 @@ public class AccessibleHotspotItem : MonoBehaviour
 		Sprite 	sprite 		=  null;
 		string 	labelName	=  string.Empty;
 
-        // Types without a case here (image, zoom, video) leave the earlier sprite in place and set
-        // an empty label.
         switch (hotspotData.type)
         {
             case HotspotType.Translation:
@@ -79,6 +77,21 @@ public class AccessibleHotspotItem : MonoBehaviour
 			case HotspotType.Restore:
 				sprite		=  restoreIcon;
 				labelName	=  GlobalStrings.AppCopy[ "HOTSPOTS_RESTORE_CTA" ];
+				break;
+
+			case HotspotType.Image:
+				sprite		=  imageIcon;
+				labelName	=  GlobalStrings.AppCopy[ "HOTSPOTS_IMAGE_CTA" ];
+				break;
+
+			case HotspotType.Zoom:
+				sprite		=  zoomIcon;
+				labelName	=  GlobalStrings.AppCopy[ "HOTSPOTS_ZOOM_CTA" ];
+				break;
+
+			case HotspotType.Video:
+				sprite		=  videoIcon;
+				labelName	=  GlobalStrings.AppCopy[ "HOTSPOTS_VIDEO_CTA" ];
 				break;
         }
 

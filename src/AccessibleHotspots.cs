@@ -147,8 +147,7 @@ public class AccessibleHotspots : MonoBehaviour
 
 	public void Show()
 	{
-		// isOpened turns true only after the fade, so a Hide during fade-in is ignored and the
-		// overlay ends up visible.
+		// isOpened turns true as the fade-in starts, so a Hide during it fades out again.
 		if (isOpened)
         {
 			return;
@@ -159,6 +158,7 @@ public class AccessibleHotspots : MonoBehaviour
 			return;
 		}
 
+		isOpened = true;
 		LeanTween.cancel(content);
 		content.SetActive(true);
 		LeanTween.alphaCanvas (canvasGroup, 1f, speed).setEase (ease).setOnComplete (OnShow);
@@ -178,6 +178,7 @@ public class AccessibleHotspots : MonoBehaviour
 			return;
         }
 
+        isOpened = false;
         LeanTween.cancel(content);
 		LeanTween.alphaCanvas (canvasGroup, 0f, speed).setEase (ease).setOnComplete (OnHide);
 	}

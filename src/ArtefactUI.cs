@@ -159,7 +159,9 @@ public class ArtefactUI : MonoBehaviour, IBackButtonResponder {
 
 		isShowing = true;
 		content.SetActive(true);
-		// Pushed here and popped only in OnHide, once the fade-out finishes.
+		// Pushed here and popped only in OnHide, once the fade-out finishes; a Show while still
+		// pushed (shown, or cancelling a fade-out below) pops first so it is held once.
+		Singleton<BackButtonController>.instance.Pop(this);
 		Singleton<BackButtonController>.instance.Push(this);
 		LeanTween.cancel(content);
 		LeanTween.alphaCanvas(canvasGroup, 1, speed).setDelay(delay).setEase(ease).setOnComplete(OnShow);

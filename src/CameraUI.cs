@@ -197,9 +197,10 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 		// Reads the screen only after the frame has finished rendering.
 		yield return new WaitForEndOfFrame();
 
-		// The texture is reused across captures while on this screen, so its size stays fixed
-		// until Cleanup.
-		if(_captured == null) {
+		// The texture is reused across captures while on this screen, and made again when the
+		// device has turned since, so it keeps the screen's orientation.
+		if(_captured == null || (_captured.width > _captured.height) != (Screen.width > Screen.height)) {
+			Cleanup();
 			int size = 1;
 			if(Screen.width > kDownscaleSize || Screen.height > kDownscaleSize) {
 				size = 2;

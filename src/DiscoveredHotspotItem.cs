@@ -27,7 +27,7 @@ public class DiscoveredHotspotItem : MonoBehaviour
     }
 
     /// <summary>
-    /// Visited points of a type with no case here keep whatever icon and label they had.
+    /// Visited points get their type's icon and label; unvisited ones hide them.
     /// </summary>
     public void UpdateViews()
     {
@@ -57,9 +57,24 @@ public class DiscoveredHotspotItem : MonoBehaviour
 
                 case HotspotType.Restore:
                     hotspotSprite = restoreIcon;
-                    // Restore uses its call-to-action copy, not a "done" string like the other
-                    // types.
+                    // Restore, like image, zoom and video below, uses its call-to-action copy, not
+                    // a "done" string like the other types.
                     text = GlobalStrings.AppCopy["HOTSPOTS_RESTORE_CTA"];
+                    break;
+
+                case HotspotType.Image:
+                    hotspotSprite = imageIcon;
+                    text = GlobalStrings.AppCopy["HOTSPOTS_IMAGE_CTA"];
+                    break;
+
+                case HotspotType.Zoom:
+                    hotspotSprite = zoomIcon;
+                    text = GlobalStrings.AppCopy["HOTSPOTS_ZOOM_CTA"];
+                    break;
+
+                case HotspotType.Video:
+                    hotspotSprite = videoIcon;
+                    text = GlobalStrings.AppCopy["HOTSPOTS_VIDEO_CTA"];
                     break;
             }
 

@@ -191,5 +191,9 @@ public class DiscoveredHotspots : MonoBehaviour
         {
             Destroy(t.gameObject);
         }
+
+        // The header and count go with the rows, so a globe keeps none of the last artefact's.
+        labelHeader.SetActive(false);
+        countPortrait.text = countLandscape.text = string.Empty;
     }
 }

@@ -94,10 +94,10 @@ public class ScaleUI : MonoBehaviour{
     void ShowOriginalMarker () {
         RectTransform sr = slider.GetComponent <RectTransform> ();
 
-        // Position uses value divided by the range without subtracting min, e.g. min 0.5, max 2.5,
-        // value 1 gives 1/2, half the width; then a quarter of the handle width is taken off.
+        // Position is the value's place along the range, e.g. min 0.5, max 2.5, value 1 gives
+        // 0.5/2, a quarter of the width; then a quarter of the handle width is taken off.
         float raw = slider.maxValue - slider.minValue;
-        float scaleInPercentage = slider.value / raw;
+        float scaleInPercentage = (slider.value - slider.minValue) / raw;
         float percentage = sr.rect.width * scaleInPercentage;
         float offset = handle.rect.width / 4;
         float startPosition = percentage - offset;
@@ -106,10 +106,10 @@ public class ScaleUI : MonoBehaviour{
     }
 
     /// <summary>
-    /// Pinch values are rounded to the sensitivity step unless snapOnPinch is set.
+    /// Pinch values are rounded to the sensitivity step when snapOnPinch is set.
     /// </summary>
     void OnArtefactScaling (float scale) {
-        if (snapOnPinch) {
+        if (!snapOnPinch) {
             slider.value = scale;
         } else {
             slider.value = RoundDecimals (scale);
@@ -122,14 +122,21 @@ public class ScaleUI : MonoBehaviour{
         label.text = s.ToString ("F2") + "x";
     }
 
+    /// <summary>
+    /// A changed value is dispatched by OnScaleChanged, an unchanged one (at an end) here.
+    /// </summary>
     public void IncrementScale () {
+        float value = slider.value;
         slider.value = RoundDecimals (slider.value + artefactManipulator.GetScaleSensitivity ());
-        DispatchOnArtefactScalingUI (slider.value);
+        if (slider.value == value)
+            DispatchOnArtefactScalingUI (slider.value);
     }
 
     public void DecrementScale () {
+        float value = slider.value;
         slider.value = RoundDecimals (slider.value - artefactManipulator.GetScaleSensitivity ());
-        DispatchOnArtefactScalingUI (slider.value);
+        if (slider.value == value)
+            DispatchOnArtefactScalingUI (slider.value);
     }
 
     /// <summary>
@@ -219,8 +226,10 @@ public class ScaleUI : MonoBehaviour{
     }
 
     public void SetOrighinalSize () {
+        float value = slider.value;
         slider.value = RoundDecimals (artefact.scaleInit);
-        DispatchOnArtefactScalingUI (slider.value);
+        if (slider.value == value)
+            DispatchOnArtefactScalingUI (slider.value);
     }
 
     /// <summary>

@@ -45,6 +45,17 @@ namespace Jobs
             Assert.Contains("\"_visitedHotspots\":[\"coffin_text\",\"coffin_restore\"]", PlayerPrefs.GetString("userHistory"));
         }
 
+        // Job 9: a zoom hotspot's screen-reader button has its own icon and label.
+        [Fact]
+        public void ScreenReaderButtonOfAZoomHotspotHasItsIconAndLabel()
+        {
+            Prefs(("AgreedTsAndCs", 1), ("TutorialDone", 1));
+            string[] shown = Launch("reader on", "wait 4", "tap Heart Scarab", "tap Heart Scarab", "wait 6", "tap CardCloseButton",
+                "wait 1", "tap TorchButton", "wait 1", "show");
+            Assert.Contains("Icon \"Look closer\"", shown[0]);
+            Assert.Contains(Object.FindObjectsOfType<AccessibleHotspotItem>(), i => i.icon.GetComponent<UnityEngine.UI.Image>().sprite == i.zoomIcon);
+        }
+
         // Job 10: the title card and the synopsis show the artefact's fields, and the synopsis opens
         // the museum's and the civilisations' pages.
         [Fact]
@@ -62,19 +73,22 @@ namespace Jobs
             Assert.Equal(new[] { "https://example.org/nile-valley-museum", "https://example.org/civilisations" }, Host.OpenedURLs);
         }
 
-        // Job 11: a photo is taken and saved (not without the storage permission), its thumbnail opens
-        // full screen, and close steps back to the camera and then to the artefact.
+        // Job 11: a photo is taken and saved (not without the storage permission), in the device's
+        // orientation once it turns; its thumbnail opens full screen, and close steps back to the
+        // camera and then to the artefact.
         [Fact]
         public void PhotoIsSavedAndShownFullScreen()
         {
             string[] shown = Launch(Explore, "tap CameraButton", "device storage denied", "tap CaptureButton", "wait 1", "show",
-                "device storage granted", "tap CaptureButton", "wait 1", "show", "tap PhotoSavedButton",
+                "device storage granted", "rotate", "tap CaptureButton", "wait 1", "show", "tap PhotoSavedButton",
                 "wait 1", "show", "tap CameraCloseButton", "wait 1", "tap CameraCloseButton", "wait 1", "show");
             Assert.DoesNotContain("PhotoSavedButton", shown[0]);
             Assert.Contains("PhotoSavedButton \"Photo saved\"", shown[1]);
             Assert.DoesNotContain("CaptureButton", shown[2]);
             Assert.Contains("state: ArtefactExploration (previous Camera)", shown[3]);
             Assert.True(File.Exists(Assert.Single(Host.SavedPhotos)));
+            byte[] png = File.ReadAllBytes(Host.SavedPhotos[0]);
+            Assert.Equal((960, 540), (png[18] << 8 | png[19], png[22] << 8 | png[23]));
         }
 
         // Job 19: a video hotspot opens the video screen playing; a tap on it pauses it and shows the

@@ -25,7 +25,7 @@ namespace Jobs
         }
 
         // Job 12: a pinch and the +, − and original-size buttons scale the model and its label; the
-        // ruler has a line per step.
+        // ruler has a line per step, and the original-size mark sits at scale 1 (of 0.5 to 2).
         [Fact]
         public void PinchAndButtonsScaleTheArtefact()
         {
@@ -34,6 +34,7 @@ namespace Jobs
             Assert.Equal(new[] { "1.50x", "1.60x", "1.00x", "0.90x" }, shown.Select(s => s.Split("ScaleLabel: ")[1].Substring(0, 5)));
             Assert.Equal(0.9f, Find<Artefact>().transform.localScale.x, 3);
             Assert.Equal(6, Find<ScaleUI>().background.transform.childCount);
+            Assert.Equal(190f, Find<ScaleUI>().originalSizeMark.anchoredPosition.x, 3);
         }
 
         // Job 23: the artefact-creator scene puts its artefact in exploration with every hotspot

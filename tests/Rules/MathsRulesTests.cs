@@ -36,7 +36,7 @@ namespace Rules
             ui.handle = Make<RectTransform>("handle", ui.transform);
             ui.label = Make<Text>("label", ui.transform);
             ui.background = Make<RectTransform>("ruler", ui.transform).gameObject;
-            ui.snapOnPinch = true;
+            ui.snapOnPinch = false;
             ui.gameObject.SetActive(true);
             GameObject model = new GameObject("model");
             Artefact artefact = model.AddComponent<Artefact>();
@@ -53,7 +53,7 @@ namespace Rules
             ui.IncrementScale();
             Assert.Equal((1.4f, "1.40x"), (Round(ui.slider.value), ui.label.text));
 
-            ui.snapOnPinch = false;
+            ui.snapOnPinch = true;
             Host.SetTouches(new Vector2(500, 500), new Vector2(625, 500));
             Host.Frame();
             Assert.Equal((1.3f, 1.3f), (Round(ui.slider.value), Round(model.transform.localScale.x)));

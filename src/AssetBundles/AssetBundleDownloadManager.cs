@@ -317,8 +317,9 @@ namespace AssetBundles
             foreach (AssetBundleDownloader downloader in this._lookup.Values)
             {
                 // Every known downloader goes back to Missing, including those served from
-                // StreamingAssets.
-                downloader.Reset();
+                // StreamingAssets. The running download is not reset, so it finishes into the new folder.
+                if (downloader.IsDone)
+                    downloader.Reset();
                 downloader.SetStatus(AssetBundleDownloader.DownloadStatus.Missing);
             }
 

@@ -109,6 +109,7 @@ namespace AssetBundles
                 Debug.LogErrorFormat("[AssetBundleLocalCache] CheckStreamingAssets failed: {0}, {1}", 
                     request.error, dataPath);
             }
+            request.Dispose();
         }
 
         /// <summary> Gets the cached path for the given AssetBundle. Null if its missing. </summary>

@@ -171,15 +171,18 @@ namespace Rules
             m.StartDownload(Coffin);
             Finish(m);
             Assert.True(File.Exists(Local(Coffin)));
+            m.StartDownload(Scarab);
+            Host.Frame();
 
             m.DeleteLocalCache();
             Assert.False(File.Exists(Local(Coffin)));
             Assert.Equal((Status.Missing, Status.Missing), (m.GetDownloader(Coffin).status, m.GetDownloader(Globe).status));
             Assert.Empty(AssetBundleLocalCache.Load(Local("cache.json")).GetAllAssetBundles());
 
+            // The download running during the delete finishes too.
             AssetBundleDownloader coffin = m.StartDownload(Coffin);
             Finish(m);
-            Assert.True(coffin.Success && File.Exists(Local(Coffin)));
+            Assert.True(coffin.Success && File.Exists(Local(Coffin)) && File.Exists(Local(Scarab)));
         }
 
         [Fact]

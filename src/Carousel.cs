@@ -37,7 +37,7 @@ public class Carousel : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     public Direction direction = Direction.Horizontal;
 
     public float stoppingTreshold = 100;
-    public float speedMax = 0.15f;
+    public float speedMax = 0.3f;
 
     [Range(0,1)]
     public float portraitReduction = 0.5f;
@@ -404,10 +404,8 @@ public class Carousel : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
             distance = Mathf.Abs(diff.y);
         }
 
-        // This local hides the speedMax field, so the field has no effect here.
-        float speedMax = 0.3f;
         // Time grows with distance and count: going from 0 to 1 over 5 items takes 1 * 5 * 0.3 =
-        // 1.5 s.
+        // 1.5 s with the default speedMax.
         float time = distance * GetItemsCount() * speedMax;
 
         // With a screen reader on, the jump is instant so focus and the spoken card stay in step.
@@ -591,8 +589,8 @@ public class Carousel : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     }
 
     /// <summary>
-    /// Span from the first to the last item's centre, so it is 0 for one item; callers that divide
-    /// by it must not be reached with a single item.
+    /// Span from the first to the last item's centre, so it is 0 for one item, which
+    /// GetPositionToItem maps to 0.
     /// </summary>
     protected float GetTotalSize()
     {
@@ -644,8 +642,8 @@ public class Carousel : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
             position = ((totalSize - item * (itemSize + itemPadding)));
         else
             position = (item * (itemSize + itemPadding));
-        // Maps an index onto 0..1: item 2 of 5 with step 100 is 200 / 400 = 0.5.
-        var normalized = position / totalSize;
+        // Maps an index onto 0..1: item 2 of 5 with step 100 is 200 / 400 = 0.5. A single item is at 0.
+        var normalized = (totalSize != 0) ? position / totalSize : 0f;
 
         return normalized;
     }

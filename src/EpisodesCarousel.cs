@@ -53,7 +53,8 @@ public class EpisodesCarousel : Carousel
     #region orientation
     private void UpdateOrientation()
     {
-        if (!gameObject.activeInHierarchy)
+        // Before Init there are no items to reset; Init lays them out for the orientation then.
+        if (!gameObject.activeInHierarchy || !hasInit)
             return;
 
         // Runs over several frames so destroyed items are gone before new ones are added and laid

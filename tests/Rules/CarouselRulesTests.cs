@@ -68,6 +68,17 @@ namespace Rules
         }
 
         [Fact]
+        public void ASingleCardStaysInPlaceOnNext()
+        {
+            Carousel c = Build<Carousel>(Item<CarouselItem>().gameObject);
+            c.gameObject.SetActive(true);
+            c.AddItem(1, new System.Collections.Generic.Dictionary<string, string> { { "item", "1" } });
+            Host.ScreenReader = true;
+            c.ScrollToNextItem();
+            Assert.Equal((0f, 0), (X(c), c.GetSelectedId()));
+        }
+
+        [Fact]
         public void ThemesOpenOnTheEpisodeOfTheArtefactViewedBeforeTheGlobe()
         {
             Navigation navigation = Make<Navigation>("navigation");

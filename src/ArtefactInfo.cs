@@ -265,8 +265,8 @@ public class ArtefactInfo : MonoBehaviour {
 
 		EpisodeData episode = episodesCarousel.GetSelectedItem();
 
-		// Only total is checked here; current is assumed to still be within the episode's range.
-		if(total > 0)
+		// As in UpdateFields, an index outside the episode's range loads nothing.
+		if((current >= 0) && (current < total))
 		{
 			ArtefactData art = episode.artefacts[current];
 

@@ -76,10 +76,10 @@ public class Credits : MonoBehaviour, IBackButtonResponder {
     }
 
     /// <summary>
-    /// A close during the fade-in is ignored, because isOpened is still false.
+    /// Content stays active from Open until OnClose, so a close during the fade-in cancels it.
     /// </summary>
     public void Close () {
-        if ( !isOpened )
+        if ( !content.activeSelf )
             return;
 
         LeanTween.cancel ( content );
@@ -88,14 +88,16 @@ public class Credits : MonoBehaviour, IBackButtonResponder {
     }
 
     /// <summary>
-    /// Closing returns to the previous state; that change comes back through OnStateChange, where
-    /// Close returns early because isOpened is already false.
+    /// Steps back only if still in Credits, so a close caused by another state change does not undo
+    /// it; that change comes back through OnStateChange, where Close returns early because the
+    /// content is already hidden.
     /// </summary>
     void OnClose () {
         content.SetActive ( false );
         isOpened = false;
         Singleton<BackButtonController>.instance.Pop ( this );
-        StateMachine.Instance.ChangeToPreviousState ();
+        if ( StateMachine.Instance.IsCurrentState ( StateMachine.State.Credits ) )
+            StateMachine.Instance.ChangeToPreviousState ();
     }
 
     void Reset () {

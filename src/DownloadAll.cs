@@ -143,8 +143,9 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
 
 	public void Close()
 	{
-		// A close asked for during the fade-in is ignored, because isOpened is still false then.
-		if (!isOpened)
+		// Content stays active from Open until HandleClosed, so a close asked for during the
+		// fade-in cancels it before any download starts.
+		if (!content.activeSelf)
         {
 			return;
         }
@@ -157,8 +158,12 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
 	{
 		HandleClosed ();
         // HandleClosed runs first so downloads stop and Stopped fires before the state change,
-        // which calls Close again and hits the isOpened guard.
-        StateMachine.Instance.ChangeToPreviousState ();
+        // which calls Close again and hits the guard. Steps back only if still in DownloadAll, so
+        // a close caused by another state change does not undo it.
+        if (StateMachine.Instance.IsCurrentState(StateMachine.State.DownloadAll))
+        {
+            StateMachine.Instance.ChangeToPreviousState ();
+        }
 	}
 
 	// GoToGlobe

@@ -219,9 +219,9 @@ public class Globe : MonoBehaviour {
                         // The id is compared with the previously selected index to pick the
                         // direction sound.
                         if (id >= _selected) {
-                            AudioManager.instance.PlaySFX("globePinPrev");
-                        } else {
                             AudioManager.instance.PlaySFX("globePinNext");
+                        } else {
+                            AudioManager.instance.PlaySFX("globePinPrev");
                         }
                         OnGlobeLocationSelected(id);
                     }

@@ -230,8 +230,8 @@ public class Synopsis : MonoBehaviour, IBackButtonResponder
 
 	public void Close()
 	{
-		// A Close during the fade-in is ignored, because isOpened is still false.
-		if (!isOpened) { return; }
+		// Content stays active from Open until OnClose, so a Close during the fade-in cancels it.
+		if (!content.activeSelf) { return; }
 
 		LeanTween.cancel(content);
 

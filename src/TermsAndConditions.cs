@@ -100,9 +100,13 @@ public class TermsAndConditions : MonoBehaviour, IBackButtonResponder
         Open();
     }
 
+    /// <summary>
+    /// Back closes only the screen opened from settings; on first launch, with the close button
+    /// hidden, only Agree or Disagree leaves it.
+    /// </summary>
     public void OnBack()
     {
-        Close();
+        if (closeButton.activeSelf) { Close(); }
     }
 
     void Open()
@@ -127,7 +131,8 @@ public class TermsAndConditions : MonoBehaviour, IBackButtonResponder
 
     public void Close()
     {
-        if (!isOpened) { return; }
+        // Content stays active from Open until OnClose, so a close during the fade-in cancels it.
+        if (!content.activeSelf) { return; }
 
         LeanTween.cancel(content);
 

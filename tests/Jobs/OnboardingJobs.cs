@@ -8,7 +8,8 @@ namespace Jobs
     public class OnboardingJobs : JobTest
     {
         // Job 1: after the intro the terms open on first launch, with nothing loaded or speaking behind
-        // them; Disagree quits, Agree is stored and starts the tutorial, and the next launch goes past them.
+        // them; Disagree quits, back leaves them open, Agree is stored and starts the tutorial, and the
+        // next launch goes past them.
         [Fact]
         public void TermsOpenAfterIntroUntilAgreed()
         {
@@ -22,7 +23,7 @@ namespace Jobs
             Assert.Null(Find<Artefact>());
             Assert.True(Host.QuitRequested);
 
-            shown = Launch("wait 4", "tap AgreeButton", "wait 4", "show");
+            shown = Launch("wait 4", "back", "wait 1", "tap AgreeButton", "wait 4", "show");
             Assert.Equal(1, PlayerPrefs.GetInt("AgreedTsAndCs"));
             Assert.Contains("tutorial: RepositionArtefactStart", shown[0]);
             Assert.Contains("TutorialTip:", shown[0]);

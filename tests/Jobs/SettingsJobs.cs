@@ -40,16 +40,19 @@ namespace Jobs
         }
 
         // Job 15: the credits open from the settings and close back to them; back then closes the
-        // settings to the artefact.
+        // settings to the artefact; with AR, a resume restarts detection and the credits stay shut.
         [Fact]
         public void CreditsOpenAndClose()
         {
             string[] shown = Launch(Explore, "tap SettingsButton", "tap CreditsButton", "wait 1", "show", "tap CreditsCloseButton", "wait 1", "show",
-                "back", "wait 1", "show");
+                "back", "wait 1", "show", "tap SettingsButton", "tap ARToggle", "wait 1", "tap CreditsButton", "wait 1", "pause", "resume",
+                "wait 1", "show");
             Assert.Contains("CreditsPortrait: Credits: made by the museum team", shown[0]);
             Assert.Contains("state: Settings (previous Credits)", shown[1]);
             Assert.DoesNotContain("CreditsPortrait", shown[1]);
             Assert.Contains("state: ArtefactExploration (previous Settings)", shown[2]);
+            Assert.Contains("state: SurfaceDetected", shown[3]);
+            Assert.DoesNotContain("CreditsPortrait", shown[3]);
         }
 
         // Job 18: a visited artefact is remembered by the next launch (its marker and its "new"

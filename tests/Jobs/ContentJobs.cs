@@ -6,7 +6,7 @@ namespace Jobs
 {
     public class ContentJobs : JobTest
     {
-        // Job 6: offline the globe comes from the app's preloaded bundles; an artefact is downloaded
+        // Offline the globe comes from the app's preloaded bundles; an artefact is downloaded
         // when chosen and loads from the cache offline later.
         [Fact]
         public void BundlesArePreloadedDownloadedCachedAndDeleted()
@@ -26,7 +26,7 @@ namespace Jobs
             Assert.Contains("TorchButton", shown[1]);
         }
 
-        // Job 20: texts come from the copy file (the skip button's, in capitals), and the
+        // Texts come from the copy file (the skip button's, in capitals), and the
         // letter-spaced title's row is padded for its spacing.
         [Fact]
         public void CopyAndLetterSpacingFitTheTexts()

@@ -7,7 +7,7 @@ namespace Jobs
 {
     public class ExplorationJobs : JobTest
     {
-        // Job 8: without AR a hold on the model moves it where the finger leaves it (the tutorial's
+        // Without AR a hold on the model moves it where the finger leaves it (the tutorial's
         // first step); with the screen reader on, the toolbar's reposition button starts the same move,
         // and with the reader off the next toolbar drops the button.
         [Fact]
@@ -31,7 +31,7 @@ namespace Jobs
             Assert.DoesNotContain("RepositionButton", shown[2]);
         }
 
-        // Job 9: hotspots answer only under the torch, to a tap or to their screen-reader button;
+        // Hotspots answer only under the torch, to a tap or to their screen-reader button;
         // each is recorded, listed in the synopsis, and the restore hotspot offers "restore all".
         [Fact]
         public void TorchRevealsHotspotsThatAreRecordedAndListed()
@@ -45,7 +45,7 @@ namespace Jobs
             Assert.Contains("\"_visitedHotspots\":[\"coffin_text\",\"coffin_restore\"]", PlayerPrefs.GetString("userHistory"));
         }
 
-        // Job 9: a zoom hotspot's screen-reader button has its own icon and label.
+        // A zoom hotspot's screen-reader button has its own icon and label.
         [Fact]
         public void ScreenReaderButtonOfAZoomHotspotHasItsIconAndLabel()
         {
@@ -56,7 +56,7 @@ namespace Jobs
             Assert.Contains(Object.FindObjectsOfType<AccessibleHotspotItem>(), i => i.icon.GetComponent<UnityEngine.UI.Image>().sprite == i.zoomIcon);
         }
 
-        // Job 10: the title card and the synopsis show the artefact's fields, and the synopsis opens
+        // The title card and the synopsis show the artefact's fields, and the synopsis opens
         // the museum's and the civilisations' pages.
         [Fact]
         public void TitleCardAndSynopsisShowTheArtefact()
@@ -73,7 +73,7 @@ namespace Jobs
             Assert.Equal(new[] { "https://example.org/nile-valley-museum", "https://example.org/civilisations" }, Host.OpenedURLs);
         }
 
-        // Job 11: a photo is taken and saved (not without the storage permission), in the device's
+        // A photo is taken and saved (not without the storage permission), in the device's
         // orientation once it turns; its thumbnail opens full screen, and close steps back to the
         // camera and then to the artefact.
         [Fact]
@@ -91,7 +91,7 @@ namespace Jobs
             Assert.Equal((960, 540), (png[18] << 8 | png[19], png[22] << 8 | png[23]));
         }
 
-        // Job 19: a video hotspot opens the video screen playing; a tap on it pauses it and shows the
+        // A video hotspot opens the video screen playing; a tap on it pauses it and shows the
         // play icon without triggering the hotspot again, and back closes it.
         [Fact]
         public void VideoPlaysAndATapPausesIt()

@@ -7,7 +7,7 @@ namespace Jobs
 {
     public class MediaJobs : JobTest
     {
-        // Job 16: each artefact has its music, faded in as the last one fades out, and coming back to one resumes it where it
+        // Each artefact has its music, faded in as the last one fades out, and coming back to one resumes it where it
         // was left; sound off mutes the mixer's groups and on restores them.
         [Fact]
         public void MusicFollowsTheArtefactAndSoundCanBeMuted()
@@ -27,7 +27,7 @@ namespace Jobs
             Assert.DoesNotContain("muted", shown[1]);
         }
 
-        // Job 17: loads, screens, buttons and hotspots are reported to analytics, a screen once
+        // Loads, screens, buttons and hotspots are reported to analytics, a screen once
         // while it stays, and a load with the time it took.
         [Fact]
         public void AnalyticsRecordsLoadsScreensAndHotspots()
@@ -49,7 +49,7 @@ namespace Jobs
             }, Host.Analytics);
         }
 
-        // Job 24: a pressed button bounces up a little and settles back.
+        // A pressed button bounces up a little and settles back.
         [Fact]
         public void ButtonBouncesWhenPressed()
         {

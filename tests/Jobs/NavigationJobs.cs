@@ -5,7 +5,7 @@ namespace Jobs
 {
     public class NavigationJobs : JobTest
     {
-        // Job 7: the globe lists the themes and the current artefact with its marker pinned; next
+        // The globe lists the themes and the current artefact with its marker pinned; next
         // steps to the following artefact, a theme expands to its artefacts, which a drag scrolls, a
         // marker tapped once is focused and tapped again loads its artefact.
         [Fact]
@@ -34,7 +34,7 @@ namespace Jobs
             Assert.Equal((StateMachine.State.ArtefactInfo, 1f), (StateMachine.Instance.currentState, Find<ArtefactTransition>().fade));
         }
 
-        // Job 21: turning the device swaps the portrait and landscape layouts and widens the
+        // Turning the device swaps the portrait and landscape layouts and widens the
         // toolbar's spacing.
         [Fact]
         public void RotationRelaysTheLayouts()
@@ -47,7 +47,7 @@ namespace Jobs
             Assert.Equal(125f, Find<ArtefactUI>().toolsAR.GetComponent<HorizontalLayoutGroup>().spacing);
         }
 
-        // Job 22: the back key closes the top screen: the synopsis back to the artefact, then the
+        // The back key closes the top screen: the synopsis back to the artefact, then the
         // artefact back to the globe.
         [Fact]
         public void BackClosesTheTopScreen()

@@ -7,7 +7,7 @@ namespace Jobs
 {
     public class OnboardingJobs : JobTest
     {
-        // Job 1: after the intro the terms open on first launch, with nothing loaded or speaking behind
+        // After the intro the terms open on first launch, with nothing loaded or speaking behind
         // them; Disagree quits, back leaves them open, Agree is stored and starts the tutorial, and the
         // next launch goes past them.
         [Fact]
@@ -33,7 +33,7 @@ namespace Jobs
             Assert.DoesNotContain("screen TermsAndConditions", Host.Analytics);
         }
 
-        // Job 2: the AR toggle is hidden without the camera; turning AR on checks ARCore (installing
+        // The AR toggle is hidden without the camera; turning AR on checks ARCore (installing
         // it first here) and stores it; a device without ARCore keeps AR off.
         [Fact]
         public void ArToggleChecksArCoreBeforeTurningArOn()
@@ -48,7 +48,7 @@ namespace Jobs
             Assert.Equal(0, PlayerPrefs.GetInt("AREnabled"));
         }
 
-        // Job 3: the camera permission is asked and the answer comes back; the phone's settings open
+        // The camera permission is asked and the answer comes back; the phone's settings open
         // at the app's page.
         [Fact]
         public void CameraPermissionIsAskedAndAppSettingsOpen()
@@ -60,7 +60,7 @@ namespace Jobs
             Assert.Equal(new[] { "android.settings.APPLICATION_DETAILS_SETTINGS package:com.example.museum" }, Host.SettingsIntents);
         }
 
-        // Job 4: skip asks first; restarted from the settings with AR, the tutorial moves on by its
+        // Skip asks first; restarted from the settings with AR, the tutorial moves on by its
         // timers and by what the user does, with a tip and a voice-over per step.
         [Fact]
         public void TutorialWalksItsStepsWithTipsAndVoiceOver()

@@ -7,7 +7,7 @@ namespace Jobs
 {
     public class PlacementJobs : JobTest
     {
-        // Job 5: a launch with AR saved on checks ARCore and waits for a floor touch; resuming restarts
+        // A launch with AR saved on checks ARCore and waits for a floor touch; resuming restarts
         // surface detection until tracking is back; the floor found, a touch previews the model and
         // holding places it on the floor (the globe, whose screen then opens). A failed check turns AR off.
         [Fact]
@@ -32,7 +32,7 @@ namespace Jobs
             Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("AREnabled"));
         }
 
-        // Job 12: a pinch and the +, − and original-size buttons scale the model and its label; the
+        // A pinch and the +, − and original-size buttons scale the model and its label; the
         // ruler has a line per step, and the original-size mark sits at scale 1 (of 0.5 to 2).
         [Fact]
         public void PinchAndButtonsScaleTheArtefact()
@@ -45,7 +45,7 @@ namespace Jobs
             Assert.Equal(190f, Find<ScaleUI>().originalSizeMark.anchoredPosition.x, 3);
         }
 
-        // Job 23: the artefact-creator scene puts its artefact in exploration with every hotspot
+        // The artefact-creator scene puts its artefact in exploration with every hotspot
         // shown, and its scale buttons set the label.
         [Fact]
         public void CreatorSceneShowsHotspotsAndScales()

@@ -6,7 +6,7 @@ namespace Jobs
 {
     public class SettingsJobs : JobTest
     {
-        // Job 13: the settings toggles store their options, and the terms and the website open
+        // The settings toggles store their options, and the terms and the website open
         // from there.
         [Fact]
         public void SettingsTogglesStoreOptionsAndOpenPages()
@@ -22,7 +22,7 @@ namespace Jobs
             Assert.DoesNotContain("AgreeButton", shown[1]);
         }
 
-        // Job 14: download all fails offline and goes back; online it shows its progress, completes
+        // Download all fails offline and goes back; online it shows its progress, completes
         // and returns to the globe.
         [Fact]
         public void DownloadAllShowsErrorProgressAndCompletion()
@@ -39,7 +39,7 @@ namespace Jobs
             Assert.Contains("state: Navigation", shown[4]);
         }
 
-        // Job 15: the credits open from the settings and close back to them; back then closes the
+        // The credits open from the settings and close back to them; back then closes the
         // settings to the artefact; with AR, a resume restarts detection and the credits stay shut.
         [Fact]
         public void CreditsOpenAndClose()
@@ -55,7 +55,7 @@ namespace Jobs
             Assert.DoesNotContain("CreditsPortrait", shown[3]);
         }
 
-        // Job 18: a visited artefact is remembered by the next launch (its marker and its "new"
+        // A visited artefact is remembered by the next launch (its marker and its "new"
         // label), and restarting from the settings clears the progress.
         [Fact]
         public void ProgressIsSavedReloadedAndCleared()

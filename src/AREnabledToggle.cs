@@ -59,12 +59,12 @@ public class AREnabledToggle : MonoBehaviour {
     }
 
     void Toggle (bool value) {
-        Singleton<AnalyticsController>.instance.TrackOption ("Allow AR", (value) ? "On" : "Off");
-        Singleton<AudioManager>.instance.PlaySFX ("settingsToggle");
+        AnalyticsController.instance.TrackOption ("Allow AR", (value) ? "On" : "Off");
+        AudioManager.instance.PlaySFX ("settingsToggle");
 
         // Turning AR on waits for the ARCore support check; turning it off needs no check.
         if (value) {
-            Singleton<ApplicationController>.instance.CheckARCoreSupport (true, HandleARCoreCheck);
+            ApplicationController.instance.CheckARCoreSupport (true, HandleARCoreCheck);
         } else {
             HandleARCoreCheck (false);
         }

@@ -42,14 +42,14 @@ public class AccessibleHotspotItem : MonoBehaviour
         hotspotData = data;
 		UpdateViews ();
 
-		Singleton<UserProgress>.instance.OnVisitedHotspot 		+= OnVisitedHotspot;
-		Singleton<UserProgress>.instance.OnClearedUserProgress 	+= UpdateViews;
+		UserProgress.instance.OnVisitedHotspot 		+= OnVisitedHotspot;
+		UserProgress.instance.OnClearedUserProgress 	+= UpdateViews;
     }
 
 	private void OnDestroy()
 	{
-		Singleton<UserProgress>.instance.OnVisitedHotspot 		-= OnVisitedHotspot;
-		Singleton<UserProgress>.instance.OnClearedUserProgress	-= UpdateViews;
+		UserProgress.instance.OnVisitedHotspot 		-= OnVisitedHotspot;
+		UserProgress.instance.OnClearedUserProgress	-= UpdateViews;
 	}
 
 	public void UpdateViews () 
@@ -124,7 +124,7 @@ public class AccessibleHotspotItem : MonoBehaviour
 		// Unvisited hotspots use the key colour; visited ones turn white, and a progress reset
 		// brings the key colour back through UpdateViews.
 		Color iconColor = AppColors.GetKeyColor();
-		if (Singleton<UserProgress>.instance.HasVisitedHotspot ( hotspotData.id ))
+		if (UserProgress.instance.HasVisitedHotspot ( hotspotData.id ))
 		{
 			iconColor = Color.white;
 		}

@@ -61,7 +61,7 @@ public class Artefact : MonoBehaviour
     /// </summary>
     public void FaceCamera()
     {
-        Vector3 toCamera = Singleton<ApplicationController>.instance.cameraMain.transform.position - transform.position;
+        Vector3 toCamera = ApplicationController.instance.cameraMain.transform.position - transform.position;
         toCamera = Vector3.ProjectOnPlane(toCamera, Vector3.up);
         if (toCamera != Vector3.zero)
         {
@@ -78,7 +78,7 @@ public class Artefact : MonoBehaviour
         transform.localScale = Vector3.one * scaleInit;
         if (!noAR) { return; }
 
-        Camera camera = Singleton<ApplicationController>.instance.cameraMain;
+        Camera camera = ApplicationController.instance.cameraMain;
         Bounds bounds = GetBounds();
         float halfAngle = camera.fieldOfView * 0.5f * Mathf.Deg2Rad;
         float height = 2f * Vector3.Distance(camera.transform.position, bounds.center) * Mathf.Sin(halfAngle) / Mathf.Cos(halfAngle) * VIEW_FILL;

@@ -163,7 +163,7 @@ public class ArtefactInfo : MonoBehaviour {
 
 					// True when the artefact has not been visited yet, which shows the "new"
 					// marker.
-					bool visited = !Singleton<UserProgress>.instance.HasVisitedArtefact(art.id);
+					bool visited = !UserProgress.instance.HasVisitedArtefact(art.id);
 					newContainer.SetActive(visited);
 
 					UpdateArtefactCount();
@@ -237,11 +237,11 @@ public class ArtefactInfo : MonoBehaviour {
 
 		// At the last artefact, Next moves on to the next theme instead of wrapping.
 		if(current < total-1) {
-			Singleton<AnalyticsController>.instance.TrackButton("Next Artefact");
+			AnalyticsController.instance.TrackButton("Next Artefact");
 			current++;
 			TransitionMeta();
 		} else {
-			Singleton<AnalyticsController>.instance.TrackButton("Next Theme");
+			AnalyticsController.instance.TrackButton("Next Theme");
 			DispatchOnNextThemeSelected();
 		}
 	}
@@ -251,12 +251,12 @@ public class ArtefactInfo : MonoBehaviour {
 		// At the first artefact, Previous moves back to the previous theme.
 		if(current > 0)
 		{
-			Singleton<AnalyticsController>.instance.TrackButton("Previous Artefact");
+			AnalyticsController.instance.TrackButton("Previous Artefact");
 
 			current--;
 			TransitionMeta();
 		} else {
-			Singleton<AnalyticsController>.instance.TrackButton("Previous Theme");
+			AnalyticsController.instance.TrackButton("Previous Theme");
 			DispatchOnPreviousThemeSelected();
 		}
 	}

@@ -165,7 +165,7 @@ public class ArtefactLoader : MonoBehaviour
             return;
         }
 
-        Singleton<AssetLoader>.instance.Init(delegate (bool success)
+        AssetLoader.instance.Init(delegate (bool success)
         {
             if (success)
             {
@@ -282,7 +282,7 @@ public class ArtefactLoader : MonoBehaviour
 
     void AnchorToMousePosition()
     {
-        Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
+        Ray ray = ApplicationController.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
         RaycastHit hit;
         //layerMask - only collide with floor / ignore artefact collider
         if (Physics.Raycast(ray, out hit, maxRayDistance, collisionLayerMask))
@@ -315,7 +315,7 @@ public class ArtefactLoader : MonoBehaviour
             if (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Moved)
             {
                 //ARKit detection
-                Vector3 point = Singleton<ApplicationController>.instance.cameraMain.ScreenToViewportPoint(touch.position);
+                Vector3 point = ApplicationController.instance.cameraMain.ScreenToViewportPoint(touch.position);
                 ARPoint p = new ARPoint
                 {
                     x = point.x,
@@ -506,7 +506,7 @@ public class ArtefactLoader : MonoBehaviour
         if (_loadedArtefact == targetArtefact) { ShowLoadedArtefact(changeState); return; }
         if (!string.IsNullOrEmpty(_loadedArtefact))
         {
-            Singleton<AssetLoader>.instance.UnloadArtefact(_loadedArtefact);
+            AssetLoader.instance.UnloadArtefact(_loadedArtefact);
         }
         isLoadingArtefact = true;
         // The id is recorded before the asynchronous load finishes. Any call made while loading
@@ -517,7 +517,7 @@ public class ArtefactLoader : MonoBehaviour
         // Destroy takes effect at the end of the frame.
         RemoveAllArtefacts();
 
-        Singleton<AssetLoader>.instance.LoadArtefact(targetArtefact, transform, (bool success, Artefact artefact) => {
+        AssetLoader.instance.LoadArtefact(targetArtefact, transform, (bool success, Artefact artefact) => {
             this.artefact = artefact;
             // A failed load leaves nothing loaded, so the id is cleared and can be asked for again.
             if (!success)
@@ -531,7 +531,7 @@ public class ArtefactLoader : MonoBehaviour
             // none was given and the model is not a globe.
             if (!artefact.isGlobe && artefactData == null)
             {
-                artefactData = Singleton<AssetLoader>.instance.GetArtefactDataForID(targetArtefact);
+                artefactData = AssetLoader.instance.GetArtefactDataForID(targetArtefact);
             }
             artefact.SetArtefactData(artefactData);
 
@@ -539,7 +539,7 @@ public class ArtefactLoader : MonoBehaviour
             // On the first load in AR the model is loaded but kept hidden until the user touches a
             // surface. PositionArtefactInPreview or the SurfaceDetected branch of
             // ShouldLoadArtefact reveals it later.
-            if (isFirstLoad && Singleton<ApplicationController>.instance.IsARSupported && Settings.Instance.IsAREnabled())
+            if (isFirstLoad && ApplicationController.instance.IsARSupported && Settings.Instance.IsAREnabled())
             {
                 artefact.gameObject.SetActive(false);
             } 
@@ -555,15 +555,15 @@ public class ArtefactLoader : MonoBehaviour
     {
         if (artefact != null)
         {
-            artefact.PlaceAboveFloor(Singleton<ApplicationController>.instance.floorY);
+            artefact.PlaceAboveFloor(ApplicationController.instance.floorY);
             artefact.FaceCamera();
             if (scale)
             {
                 // Scaling changes the model's size, so it is put above the floor again afterwards.
-                artefact.ScaleToCamera(positionAnchored, !Singleton<ApplicationController>.instance.IsARSupported || !Settings.Instance.IsAREnabled());
-                artefact.PlaceAboveFloor(Singleton<ApplicationController>.instance.floorY);
+                artefact.ScaleToCamera(positionAnchored, !ApplicationController.instance.IsARSupported || !Settings.Instance.IsAREnabled());
+                artefact.PlaceAboveFloor(ApplicationController.instance.floorY);
             }
-            artefactShadow.PlaceUnderObject(Singleton<ApplicationController>.instance.floorY);
+            artefactShadow.PlaceUnderObject(ApplicationController.instance.floorY);
         }
     }
 
@@ -581,7 +581,7 @@ public class ArtefactLoader : MonoBehaviour
         if (changeState)
         {
             StateMachine.Instance.ChangeState(StateMachine.State.ArtefactPreview);
-            Singleton<AudioManager>.instance.PlaySFX("surfaceTap");
+            AudioManager.instance.PlaySFX("surfaceTap");
         }
         else
         {
@@ -630,7 +630,7 @@ public class ArtefactLoader : MonoBehaviour
                 artefact.gameObject.SetActive(true);
                 PositionArtefact();
                 transition.TransitionInToPreview();
-                artefact.ScaleToCamera(positionAnchored, !Singleton<ApplicationController>.instance.IsARSupported || !Settings.Instance.IsAREnabled());
+                artefact.ScaleToCamera(positionAnchored, !ApplicationController.instance.IsARSupported || !Settings.Instance.IsAREnabled());
             } 
             else
             {
@@ -697,7 +697,7 @@ public class ArtefactLoader : MonoBehaviour
     {
         if (Input.GetMouseButton(0))
         {
-            Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
+            Ray ray = ApplicationController.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
             float distance = (positionNoAR.y - ray.origin.y) / ray.direction.y;
             if (distance > 0f)
             {
@@ -724,8 +724,8 @@ public class ArtefactLoader : MonoBehaviour
     public void LoadNewArtefact(string id, ArtefactData data)
     {
         //Fade out music
-        Singleton<MusicManager>.instance.StopMusic();
-        Singleton<UserProgress>.instance.VisitArtefact(id);
+        MusicManager.instance.StopMusic();
+        UserProgress.instance.VisitArtefact(id);
 
         targetArtefact = id;
         artefactData = data;
@@ -780,7 +780,7 @@ public class ArtefactLoader : MonoBehaviour
             //check whether we are touching an artefact
             if (!HasHitArtefact())
             {
-                Singleton<AudioManager>.instance.PlaySFX("surfaceTap");
+                AudioManager.instance.PlaySFX("surfaceTap");
 
                 canReposition = true;
                 DispatchOnRepositionTriggerStarted();
@@ -811,7 +811,7 @@ public class ArtefactLoader : MonoBehaviour
     bool HasHitArtefact() {
         if (Input.GetMouseButton(0))
         {
-            Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
+            Ray ray = ApplicationController.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
             if (Physics.Raycast(ray, out hit, maxRayDistance))
             {

@@ -109,7 +109,7 @@ public class ArtefactManipulator : MonoBehaviour
     bool IsTouched()
     {
         RaycastHit hit;
-        Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
+        Ray ray = ApplicationController.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
         return Physics.Raycast(ray, out hit, float.MaxValue) && hit.collider.GetComponentInParent<Artefact>() == artefact;
     }
 

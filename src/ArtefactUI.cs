@@ -44,7 +44,7 @@ public class ArtefactUI : MonoBehaviour, IBackButtonResponder {
 		ScaleUI.OnArtefactScaleEnd += OnArtefactScaleEnd;
 		Tutorial.OnStateChange += OnTutorialStateChange;
 		Tutorial.OnTutorialFinished += OnTutorialFinished;
-		Singleton<ApplicationController>.instance.EventOrientationChanged += HandleEventOrientationChanged;
+		ApplicationController.instance.EventOrientationChanged += HandleEventOrientationChanged;
 	}
 
 	void OnDestroy() {
@@ -54,7 +54,7 @@ public class ArtefactUI : MonoBehaviour, IBackButtonResponder {
 		ScaleUI.OnArtefactScaleEnd -= OnArtefactScaleEnd;
 		Tutorial.OnStateChange -= OnTutorialStateChange;
 		Tutorial.OnTutorialFinished -= OnTutorialFinished;
-		Singleton<ApplicationController>.instance.EventOrientationChanged -= HandleEventOrientationChanged;
+		ApplicationController.instance.EventOrientationChanged -= HandleEventOrientationChanged;
 	}
 	
 	void HandleEventOrientationChanged ()
@@ -150,19 +150,19 @@ public class ArtefactUI : MonoBehaviour, IBackButtonResponder {
 			return;
 		}
 
-		if(Singleton<AssetLoader>.instance.current != null) {
-			Singleton<AnalyticsController>.instance.TrackScreen(string.Format("Artefact: {0}", Singleton<AssetLoader>.instance.current.title));
+		if(AssetLoader.instance.current != null) {
+			AnalyticsController.instance.TrackScreen(string.Format("Artefact: {0}", AssetLoader.instance.current.title));
 		} else {
 
-			Singleton<AnalyticsController>.instance.TrackScreen("Artefact");
+			AnalyticsController.instance.TrackScreen("Artefact");
 		}
 
 		isShowing = true;
 		content.SetActive(true);
 		// Pushed here and popped only in OnHide, once the fade-out finishes; a Show while still
 		// pushed (shown, or cancelling a fade-out below) pops first so it is held once.
-		Singleton<BackButtonController>.instance.Pop(this);
-		Singleton<BackButtonController>.instance.Push(this);
+		BackButtonController.instance.Pop(this);
+		BackButtonController.instance.Push(this);
 		LeanTween.cancel(content);
 		LeanTween.alphaCanvas(canvasGroup, 1, speed).setDelay(delay).setEase(ease).setOnComplete(OnShow);
 	}
@@ -187,7 +187,7 @@ public class ArtefactUI : MonoBehaviour, IBackButtonResponder {
 	}
 
 	void OnHide() {
-		Singleton<BackButtonController>.instance.Pop(this);
+		BackButtonController.instance.Pop(this);
 		content.SetActive(false);
 		isHidding = false;
 	}

@@ -44,9 +44,9 @@ public class AutoDownloadToggle : MonoBehaviour{
         // Only the toggle being switched on saves, so the sibling switching off does not overwrite
         // the choice.
         if (value && (int)option != savedOption) {
-            Singleton<AnalyticsController>.instance.TrackOption ("Auto Download", option.ToString ());
+            AnalyticsController.instance.TrackOption ("Auto Download", option.ToString ());
             Settings.Instance.SetAutoDownloadOption ((int)option);
-            Singleton<AudioManager>.instance.PlaySFX ("settingsOption");
+            AudioManager.instance.PlaySFX ("settingsOption");
         }
 
         UpdateViews ();

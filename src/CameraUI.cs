@@ -93,7 +93,7 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 		_labelClose.m_Text = "Close";
 
 		if(reset) {
-			Singleton<AnalyticsController>.instance.TrackScreen("Camera");
+			AnalyticsController.instance.TrackScreen("Camera");
 			_buttonCapture.gameObject.SetActive(true);
 			_photoSaved.gameObject.SetActive(false);
 			_buttonCapture.interactable = true;
@@ -104,7 +104,7 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 			_photoSaved.gameObject.SetActive(_captured != null);
 		}
 
-		Singleton<BackButtonController>.instance.Push(this);
+		BackButtonController.instance.Push(this);
 		gameObject.SetActive(true);
 
 		if(!AndroidPermissionsManager.IsPermissionGranted("android.permission.WRITE_EXTERNAL_STORAGE")) {
@@ -116,7 +116,7 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 	}
 
 	public void Hide() {
-		Singleton<BackButtonController>.instance.Pop(this);
+		BackButtonController.instance.Pop(this);
 		gameObject.SetActive(false);
 	}
 
@@ -133,7 +133,7 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 		// leaves the camera state.
 		if(_fullscreenContainer.gameObject.activeInHierarchy) {
 
-			Singleton<AnalyticsController>.instance.TrackScreen("Camera");
+			AnalyticsController.instance.TrackScreen("Camera");
 
 			_buttonCapture.gameObject.SetActive(true);
 			_photoSaved.gameObject.SetActive(true);
@@ -152,12 +152,12 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 	}
 
 	public void Capture() {
-		Singleton<AnalyticsController>.instance.TrackButton("Take Photo");
+		AnalyticsController.instance.TrackButton("Take Photo");
 		StartCoroutine(RoutineCapture());
 	}
 
 	public void ShowFullscreen() {
-		Singleton<AnalyticsController>.instance.TrackScreen("Photo Preview");
+		AnalyticsController.instance.TrackScreen("Photo Preview");
 
 		_labelClose.m_Text = "Close photo";
 		_fullscreenContainer.gameObject.SetActive(true);
@@ -192,7 +192,7 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 
 		Artefact artefact = FindObjectOfType<Artefact>();
 
-		Singleton<AudioManager>.instance.PlaySFX("takePhoto");
+		AudioManager.instance.PlaySFX("takePhoto");
 
 		// Reads the screen only after the frame has finished rendering.
 		yield return new WaitForEndOfFrame();
@@ -210,7 +210,7 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 		}
 
 		var overlay = artefact != null && artefact.copyrightOverlay != null ? artefact.copyrightOverlay : _overlay;
-		Singleton<ARScreenCapture>.instance.Capture(_captured, HandleCaptured, overlay);
+		ARScreenCapture.instance.Capture(_captured, HandleCaptured, overlay);
 	}
 
 	IEnumerator RoutinePostCapture() {
@@ -224,7 +224,7 @@ public class CameraUI : MonoBehaviour, IBackButtonResponder {
 	void HandleCaptured() {
 		StartCoroutine(RoutinePostCapture());
 
-		ArtefactData art = Singleton<AssetLoader>.instance.current;
+		ArtefactData art = AssetLoader.instance.current;
 
 		// The button is only re-enabled in HandleScreenShotSaved, once saving reports back.
 		ScreenshotManager.SaveScreenshotFile(_captured, art.title, "EVLEDEX Civilisations", "png");

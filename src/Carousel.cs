@@ -416,7 +416,7 @@ public class Carousel : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         else if (anim)
         {
             if (playAudio)
-                Singleton<AudioManager>.instance.PlaySFX("carouselChange");
+                AudioManager.instance.PlaySFX("carouselChange");
 
             LeanTween.value(this.gameObject, oldPos, newPos, time)
                 .setEase(LeanTweenType.easeInOutSine)

@@ -15,11 +15,11 @@ public class Civilisations : MonoBehaviour{
         SetData ();
 
         button.onClick.AddListener (OpenURL);
-        Singleton<ApplicationController>.instance.EventOrientationChanged += HandleEventOrientationChanged;
+        ApplicationController.instance.EventOrientationChanged += HandleEventOrientationChanged;
     }
 
     void OnDestroy () {
-        Singleton<ApplicationController>.instance.EventOrientationChanged -= HandleEventOrientationChanged;
+        ApplicationController.instance.EventOrientationChanged -= HandleEventOrientationChanged;
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ public class Civilisations : MonoBehaviour{
     }
 
     private void OpenURL () {
-        Singleton<AnalyticsController>.instance.TrackLink ("Civilisations", URL);
+        AnalyticsController.instance.TrackLink ("Civilisations", URL);
         Application.OpenURL (URL);
     }
 

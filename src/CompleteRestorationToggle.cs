@@ -112,9 +112,9 @@ public class CompleteRestorationToggle : MonoBehaviour{
             OnRestoreCompleteToggle (isEnabled);
 
         if (isEnabled) {
-            Singleton<AudioManager>.instance.PlaySFX ("restoreAllOn");
+            AudioManager.instance.PlaySFX ("restoreAllOn");
         } else {
-            Singleton<AudioManager>.instance.PlaySFX ("restoreAllOff");
+            AudioManager.instance.PlaySFX ("restoreAllOff");
         }
     }
 
@@ -136,7 +136,7 @@ public class CompleteRestorationToggle : MonoBehaviour{
     }
 
     private void OnShow () {
-        Singleton<AudioManager>.instance.PlaySFX ("restoreAllToggleReview");
+        AudioManager.instance.PlaySFX ("restoreAllToggleReview");
     }
 
     public void Hide () {

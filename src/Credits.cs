@@ -23,7 +23,7 @@ public class Credits : MonoBehaviour, IBackButtonResponder {
 
         UpdateVisibility ();
 
-        Singleton<ApplicationController>.instance.EventOrientationChanged += UpdateVisibility;
+        ApplicationController.instance.EventOrientationChanged += UpdateVisibility;
         StateMachine.OnStateChange += OnStateChange;
     }
 
@@ -33,7 +33,7 @@ public class Credits : MonoBehaviour, IBackButtonResponder {
     }
 
     protected void OnDestroy () {
-        Singleton<ApplicationController>.instance.EventOrientationChanged -= UpdateVisibility;
+        ApplicationController.instance.EventOrientationChanged -= UpdateVisibility;
         StateMachine.OnStateChange -= OnStateChange;
     }
 
@@ -59,8 +59,8 @@ public class Credits : MonoBehaviour, IBackButtonResponder {
         if ( isOpened )
             return;
 
-        Singleton<BackButtonController>.instance.Push ( this );
-        Singleton<AnalyticsController>.instance.TrackScreen ("Credits");
+        BackButtonController.instance.Push ( this );
+        AnalyticsController.instance.TrackScreen ("Credits");
 
         LeanTween.cancel ( content );
         content.SetActive ( true );
@@ -95,7 +95,7 @@ public class Credits : MonoBehaviour, IBackButtonResponder {
     void OnClose () {
         content.SetActive ( false );
         isOpened = false;
-        Singleton<BackButtonController>.instance.Pop ( this );
+        BackButtonController.instance.Pop ( this );
         if ( StateMachine.Instance.IsCurrentState ( StateMachine.State.Credits ) )
             StateMachine.Instance.ChangeToPreviousState ();
     }

@@ -45,7 +45,7 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
         Reset ();
 		UpdateVisibility ();
 
-		Singleton<ApplicationController>.instance.EventOrientationChanged += UpdateVisibility;
+		ApplicationController.instance.EventOrientationChanged += UpdateVisibility;
 		StateMachine.OnStateChange 			  							  += OnStateChange;
         DownloadAllLoading.OnDownloadAllLoadingBackPressed			  += Close;
     }
@@ -58,7 +58,7 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
 
 	protected void OnDestroy()
 	{
-        Singleton<ApplicationController>.instance.EventOrientationChanged -= UpdateVisibility;
+        ApplicationController.instance.EventOrientationChanged -= UpdateVisibility;
         StateMachine.OnStateChange			  							  -= OnStateChange;
         DownloadAllLoading.OnDownloadAllLoadingBackPressed                -= Close;
     }
@@ -89,8 +89,8 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
 			return;
         }
 
-        Singleton<BackButtonController>.instance.Push (this);
-		Singleton<AnalyticsController>.instance.TrackScreen ("Download All");
+        BackButtonController.instance.Push (this);
+		AnalyticsController.instance.TrackScreen ("Download All");
 		
 		LeanTween.cancel(content);
 		content.SetActive(true);
@@ -103,14 +103,14 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
 		// Completed fires straight away and no Started event is sent.
 		isOpened = true;
 
-		bool hasDownloads = Singleton<AssetBundleDownloadManager>.instance.HasDownloads ( Singleton<AssetLoader>.instance.assetBundles );
+		bool hasDownloads = AssetBundleDownloadManager.instance.HasDownloads ( AssetLoader.instance.assetBundles );
 		if (hasDownloads) 
 		{
 			// Unsubscribed again in HandleClosed, so each open that starts downloads must end in a
 			// close to avoid a duplicate handler.
-			Singleton<AssetBundleDownloadManager>.instance.EventDownloadFailed += OnDownloadError;
+			AssetBundleDownloadManager.instance.EventDownloadFailed += OnDownloadError;
 			
-			progress = Singleton<AssetBundleDownloadManager>.instance.StartPreloading ( Singleton<AssetLoader>.instance.assetBundles, true );
+			progress = AssetBundleDownloadManager.instance.StartPreloading ( AssetLoader.instance.assetBundles, true );
 			DispatchOnDownloadAllStart();
 		} 
 		else 
@@ -125,10 +125,10 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
 		// error.
 		progress = null;
 
-		if ( Singleton<AssetBundleDownloadManager>.instance.IsDownloading )
+		if ( AssetBundleDownloadManager.instance.IsDownloading )
 		{
 			// Cancel all Downloads.
-			Singleton<AssetBundleDownloadManager>.instance.StopAllDownloads();
+			AssetBundleDownloadManager.instance.StopAllDownloads();
 		}
 
 		DispatchOnDownloadAllError();
@@ -197,17 +197,17 @@ public class DownloadAll : MonoBehaviour, IBackButtonResponder
 		content.SetActive(false);
 		isOpened = false;
 
-		Singleton<BackButtonController>.instance.Pop( this );
+		BackButtonController.instance.Pop( this );
 
 		progress = null;
 		
-		if ( Singleton<AssetBundleDownloadManager>.instance.IsDownloading )
+		if ( AssetBundleDownloadManager.instance.IsDownloading )
 		{
 			// Cancel all Downloads.
-			Singleton<AssetBundleDownloadManager>.instance.StopAllDownloads();
+			AssetBundleDownloadManager.instance.StopAllDownloads();
 		}
 		
-		Singleton<AssetBundleDownloadManager>.instance.EventDownloadFailed -= OnDownloadError;
+		AssetBundleDownloadManager.instance.EventDownloadFailed -= OnDownloadError;
 
 		DispatchOnDownloadAllStopped ();
 	}

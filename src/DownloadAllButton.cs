@@ -19,7 +19,7 @@ public class DownloadAllButton : MonoBehaviour{
         DownloadAll.OnDownloadAllCompleted += HasDownloadCompleted;
         // Waits for the asset loader, since its bundle list is needed to check for pending
         // downloads.
-        while ( !Singleton<AssetLoader>.instance.IsLoaded ) {
+        while ( !AssetLoader.instance.IsLoaded ) {
             yield return null;
         }
 
@@ -32,7 +32,7 @@ public class DownloadAllButton : MonoBehaviour{
 
     void HasDownloadCompleted () {
         // Called again when a download-all finishes, so the button hides once nothing is left.
-        if ( Singleton<AssetBundleDownloadManager>.instance.HasDownloads ( Singleton<AssetLoader>.instance.assetBundles ) ) {
+        if ( AssetBundleDownloadManager.instance.HasDownloads ( AssetLoader.instance.assetBundles ) ) {
             gameObject.SetActive ( true ); 
         } else {
             gameObject.SetActive ( false ); 

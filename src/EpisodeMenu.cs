@@ -287,7 +287,7 @@ public class EpisodeMenu : MonoBehaviour
 		LeanTween.cancel(artefactArrowBottom);
 		LeanTween.moveY (arrowRt, -endPosY, arrowSpeed).setEase(LeanTweenType.easeInOutSine).setOnComplete(DispatchEpisodeCollapsed);
 
-		Singleton<AnalyticsController>.instance.TrackScreen ("Globe");
+		AnalyticsController.instance.TrackScreen ("Globe");
 		DispatchOnEpisodeCollapseStarted ();
 	}
 

@@ -31,7 +31,7 @@ public class EpisodesCarousel : Carousel
         EpisodeMenu.OnEpisodeCollapsed += OnEpisodeCollapsed;
         Navigation.OnNavigationWillOpen += this.Init;
 
-        Singleton<ApplicationController>.instance.EventOrientationChanged += UpdateOrientation;
+        ApplicationController.instance.EventOrientationChanged += UpdateOrientation;
 
         if(Navigation.instance.IsOpen)
         {
@@ -47,7 +47,7 @@ public class EpisodesCarousel : Carousel
         Navigation.OnNavigationWillOpen -= this.Init;
 
         EpisodeMenu.OnEpisodeCollapsed -= OnEpisodeCollapsed;
-        Singleton<ApplicationController>.instance.EventOrientationChanged -= UpdateOrientation;
+        ApplicationController.instance.EventOrientationChanged -= UpdateOrientation;
     }
 
     #region orientation
@@ -173,7 +173,7 @@ public class EpisodesCarousel : Carousel
         List<ArtefactData> all = new List<ArtefactData>();
 
 
-        foreach (var data in Singleton<AssetLoader>.instance.GetEpisodeDataList())
+        foreach (var data in AssetLoader.instance.GetEpisodeDataList())
         {
             foreach (var item in data.artefacts)
             {
@@ -360,7 +360,7 @@ public class EpisodesCarousel : Carousel
         if (state != currentState)
         {
             if (state == State.Selected)
-                Singleton<AnalyticsController>.instance.TrackButton("Theme Selected", GetSelectedItem().title);
+                AnalyticsController.instance.TrackButton("Theme Selected", GetSelectedItem().title);
 
             previousState = currentState;
             currentState = state;

@@ -342,7 +342,7 @@ public class Globe : MonoBehaviour {
         Vector3 center = transform.position;
 
         Vector3 locationWorldDirection = globeLocation.transform.position - center;
-        Vector3 cameraWorldDirection = Singleton<ApplicationController>.instance.cameraMain.transform.position - center;
+        Vector3 cameraWorldDirection = ApplicationController.instance.cameraMain.transform.position - center;
 
         Quaternion worldToGlobe = Quaternion.Inverse(Quaternion.LookRotation(locationWorldDirection, Vector3.up));
 

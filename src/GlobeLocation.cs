@@ -64,7 +64,7 @@ public class GlobeLocation : MonoBehaviour {
         // InitWithData must run only once per marker.
         _pinScale = pin.transform.localScale;
 
-        bool hasVisited = Singleton<UserProgress>.instance.HasVisitedArtefact(ad.id);
+        bool hasVisited = UserProgress.instance.HasVisitedArtefact(ad.id);
 
         pin.gameObject.SetActive(false);
         pulse.gameObject.SetActive(!hasVisited);

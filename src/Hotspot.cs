@@ -68,7 +68,7 @@ public class Hotspot : MonoBehaviour
         if (Input.GetMouseButtonDown(0) && !ScreenUtils.IsPointerOverUIObject())
         {
             RaycastHit hit;
-            Ray ray = Singleton<ApplicationController>.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
+            Ray ray = ApplicationController.instance.cameraMain.ScreenPointToRay(Input.mousePosition);
             if (Physics.Raycast(ray, out hit, float.MaxValue) && hit.collider == hotspotCollider)
             {
                 Trigger(GetData());
@@ -107,8 +107,8 @@ public class Hotspot : MonoBehaviour
     void Trigger(HotspotData data)
     {
         if (data == null) { return; }
-        Singleton<UserProgress>.instance.VisitHotspot(data.id);
-        Singleton<AnalyticsController>.instance.TrackHotspot(data.type, data.id);
+        UserProgress.instance.VisitHotspot(data.id);
+        AnalyticsController.instance.TrackHotspot(data.type, data.id);
         if (OnHotspotTriggered != null)
         {
             OnHotspotTriggered(data.type);

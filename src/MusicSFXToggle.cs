@@ -29,10 +29,10 @@ public class MusicSFXToggle : MonoBehaviour{
     }
 
     void Toggle (bool value) {
-        Singleton<AnalyticsController>.instance.TrackOption ("Music and SFXs ", (value) ? "On" : "Off");
+        AnalyticsController.instance.TrackOption ("Music and SFXs ", (value) ? "On" : "Off");
         // The sound plays before the setting is saved, so it is heard even when sound is being
         // switched off.
-        Singleton<AudioManager>.instance.PlaySFX ("settingsToggle");
+        AudioManager.instance.PlaySFX ("settingsToggle");
         Settings.Instance.SetMusicAndSFXEnabled (value);
 
         // Writing isOn back with the same value raises no second change.

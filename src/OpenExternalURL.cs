@@ -14,7 +14,7 @@ public class OpenExternalURL : MonoBehaviour {
     private void OpenURL () {
         // An empty or unset URL makes the button do nothing and tracks nothing.
         if (!string.IsNullOrEmpty (URL)) {
-            Singleton<AnalyticsController>.instance.TrackLink (linkName, URL);
+            AnalyticsController.instance.TrackLink (linkName, URL);
             Application.OpenURL (URL);
         }
     }

@@ -15,14 +15,14 @@ public class RestartButton : MonoBehaviour{
     /// Asks before clearing progress; the reply is compared to the localised yes label.
     /// </summary>
     void Restart () {
-        Singleton<AnalyticsController>.instance.TrackButton ("App Restart");
+        AnalyticsController.instance.TrackButton ("App Restart");
 
         string[] options = new string[]{ GlobalStrings.AppCopy ["SETTINGS_RESTART_PROMPT_NO"], GlobalStrings.AppCopy ["SETTINGS_RESTART_PROMPT_YES"] };
 
         NativeDialogs.Instance.ShowMessageBox (GlobalStrings.AppCopy ["SETTINGS_RESTART_PROMPT"], string.Empty, options, false, delegate(string button) {
             if (button == GlobalStrings.AppCopy ["SETTINGS_RESTART_PROMPT_YES"]) {
-                Singleton<AnalyticsController>.instance.TrackButton ("App Restart Confirmed");
-                Singleton<UserProgress>.instance.Clear ();
+                AnalyticsController.instance.TrackButton ("App Restart Confirmed");
+                UserProgress.instance.Clear ();
 
                 // The tutorial is reset only if it was done, so an unfinished tutorial is left as
                 // it is.
@@ -30,7 +30,7 @@ public class RestartButton : MonoBehaviour{
                     Tutorial.Instance.ResetTutorial ();
                 }
             } else {
-                Singleton<AnalyticsController>.instance.TrackButton ("App Restart Cancelled");
+                AnalyticsController.instance.TrackButton ("App Restart Cancelled");
             }
         });
     }

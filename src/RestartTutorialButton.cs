@@ -18,7 +18,7 @@ public class RestartTutorialButton : MonoBehaviour{
     /// </summary>
     void Open () {
         if ( StateMachine.Instance.IsCurrentState ( StateMachine.State.Settings ) ) {
-            Singleton<AnalyticsController>.instance.TrackButton( "Restart Tutorial" );
+            AnalyticsController.instance.TrackButton( "Restart Tutorial" );
             Tutorial.Instance.ResetTutorial ();
 
             DispatchOnRestartTutorial();

@@ -23,9 +23,9 @@ public class SettingsScreen : MonoBehaviour, IBackButtonResponder {
 
         content.SetActive (open);
         if ( open )
-            Singleton<BackButtonController>.instance.Push (this);
+            BackButtonController.instance.Push (this);
         else
-            Singleton<BackButtonController>.instance.Pop (this);
+            BackButtonController.instance.Pop (this);
     }
 
     public void OnBack () {

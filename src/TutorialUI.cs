@@ -121,10 +121,10 @@ public class TutorialUI : MonoBehaviour
     void OnTutorialFinished()
     {
         if(clipCurrent != null && 
-            Singleton<VoiceOverManager>.instance.current == clipCurrent &&
-            Singleton<VoiceOverManager>.instance.isPlaying)
+            VoiceOverManager.instance.current == clipCurrent &&
+            VoiceOverManager.instance.isPlaying)
         {
-            Singleton<VoiceOverManager>.instance.Stop();
+            VoiceOverManager.instance.Stop();
         }
         Hide();
     }
@@ -272,7 +272,7 @@ public class TutorialUI : MonoBehaviour
         {
             // Remembered so finishing the tutorial stops only the tutorial's own voice-over.
             clipCurrent = clip;
-            Singleton<VoiceOverManager>.instance.Play(clip, false);
+            VoiceOverManager.instance.Play(clip, false);
         }
     }
     #endregion

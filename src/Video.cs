@@ -33,11 +33,11 @@ public class Video : MonoBehaviour, IBackButtonResponder
         isPlaying = open;
         if (open)
         {
-            Singleton<BackButtonController>.instance.Push(this);
+            BackButtonController.instance.Push(this);
         }
         else
         {
-            Singleton<BackButtonController>.instance.Pop(this);
+            BackButtonController.instance.Pop(this);
         }
     }
 

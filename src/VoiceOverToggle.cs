@@ -29,8 +29,8 @@ public class VoiceOverToggle : MonoBehaviour {
     }
 
     void Toggle (bool value) {
-        Singleton<AnalyticsController>.instance.TrackOption ("Voice Over", (value) ? "On" : "Off");
-        Singleton<AudioManager>.instance.PlaySFX ("settingsToggle");
+        AnalyticsController.instance.TrackOption ("Voice Over", (value) ? "On" : "Off");
+        AudioManager.instance.PlaySFX ("settingsToggle");
 
         Settings.Instance.SetVoiceOverEnabled (value);
 

@@ -163,8 +163,8 @@ public class ArtefactInfo : MonoBehaviour {
 
 					// True when the artefact has not been visited yet, which shows the "new"
 					// marker.
-					bool visited = !UserProgress.instance.HasVisitedArtefact(art.id);
-					newContainer.SetActive(visited);
+					bool isNew = !UserProgress.instance.HasVisitedArtefact(art.id);
+					newContainer.SetActive(isNew);
 
 					UpdateArtefactCount();
 				}

@@ -174,7 +174,7 @@ public class ArtefactCarousel : Carousel
 	{
 		// Lays items out from the far end; position 1 with total 1000, size 100 and scale 0.5 sits
 		// at 950.
-		float position2 = GetTotalSize() - (position * itemSize * scaleMin);
+		float itemPosition = GetTotalSize() - (position * itemSize * scaleMin);
 		
 		GameObject newObject = Instantiate(prefabItem, Vector3.zero, Quaternion.identity) as GameObject;
 		newObject.layer = LayerMask.NameToLayer("UI");
@@ -188,11 +188,11 @@ public class ArtefactCarousel : Carousel
 		RectTransform rect = newObject.GetComponent<RectTransform>();
 		if(direction == Direction.Horizontal)
 		{
-			rect.anchoredPosition = new Vector2(position2, 0);
+			rect.anchoredPosition = new Vector2(itemPosition, 0);
 		}
 		else
 		{
-			rect.anchoredPosition = new Vector2(0, position2);
+			rect.anchoredPosition = new Vector2(0, itemPosition);
 		}
 		
 		ArtefactCarouselItem ci = newObject.GetComponent<ArtefactCarouselItem>();

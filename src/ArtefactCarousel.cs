@@ -151,8 +151,8 @@ public class ArtefactCarousel : Carousel
 		// starts next to it; past 1 it comes from the other side.
 		int visibleItems = 1; // number of items visible inside viewport at a time  
 		// Example: item 100, scale 0.5 and total size 1000 give 0.05; a single item has none.
-		float visiblePart = (GetTotalSize() != 0) ? ((float)visibleItems * itemSize * scaleMin) / GetTotalSize() : 0f;
-		float positionItem = GetPositionToItem((selectedId));
+		float visiblePart = (GetTotalSize() != 0) ? (visibleItems * itemSize * scaleMin) / GetTotalSize() : 0f;
+		float positionItem = GetPositionToItem(selectedId);
 
 		float start = (positionItem + visiblePart);
 

@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 // Card that styles itself with scale and alpha and forwards drags to the carousel so the
 // ScrollRect under it still scrolls.
 [RequireComponent(typeof(CanvasGroup))]
-#pragma warning disable pro
 public class CarouselItem : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     public GameObject container;

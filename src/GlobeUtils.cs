@@ -7,11 +7,10 @@ public static class GlobeUtils {
     }
 
     public static Quaternion GetLocalOrientation(LocationData locationData) {
-        // Longitude turns about the vertical axis and latitude tilts about the horizontal; the
-        // variable names are swapped relative to the angle each holds.
-        Quaternion latRot = Quaternion.AngleAxis(locationData.longitude, -Vector3.up);
-        Quaternion longRot = Quaternion.AngleAxis(locationData.latitude, -Vector3.right);
+        // Longitude turns about the vertical axis and latitude tilts about the horizontal.
+        Quaternion longRot = Quaternion.AngleAxis(locationData.longitude, -Vector3.up);
+        Quaternion latRot = Quaternion.AngleAxis(locationData.latitude, -Vector3.right);
 
-        return latRot * longRot;
+        return longRot * latRot;
     }
 }

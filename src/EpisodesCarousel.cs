@@ -79,7 +79,7 @@ public class EpisodesCarousel : Carousel
         }
     }
 
-    System.Collections.IEnumerator ResetItemsAfterOrientationChange()
+    IEnumerator ResetItemsAfterOrientationChange()
     {
         int maxTypes = episodeDataList.Count;
 

@@ -133,9 +133,9 @@ public class GlobeLocation : MonoBehaviour {
         tweenScale = 0f;
 
         // Tweens tagged with the pin transform are killed first so repeated shows do not stack.
-        DG.Tweening.DOTween.Kill(pin.transform);
+        DOTween.Kill(pin.transform);
 
-        DG.Tweening.DOTween.To(() => tweenScale, (x) => tweenScale = x, 1.0f, 0.3f).SetEase(Ease.OutQuad).SetDelay(delay).SetId(pin.transform);
+        DOTween.To(() => tweenScale, (x) => tweenScale = x, 1.0f, 0.3f).SetEase(Ease.OutQuad).SetDelay(delay).SetId(pin.transform);
 
         pin.SetActive(true);
     }

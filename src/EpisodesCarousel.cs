@@ -297,16 +297,14 @@ public class EpisodesCarousel : Carousel
         int count = 0;
         foreach (ArtefactData data in currentData.artefacts)
         {
+            if (previousData != null && data == LoadHistory.Instance.GetPreviousData())
             {
-                if (previousData != null && data == LoadHistory.Instance.GetPreviousData())
+                // selected is 1 more than the episode's list index because of the all-themes
+                // entry, so previousData.episode + 1 is compared.
+                if ((previousData.episode + 1) == selected ||
+                     selected == 0)
                 {
-                    // selected is 1 more than the episode's list index because of the all-themes
-                    // entry, so previousData.episode + 1 is compared.
-                    if ((previousData.episode + 1) == selected ||
-                         selected == 0)
-                    {
-                        result = count;
-                    }
+                    result = count;
                 }
             }
 

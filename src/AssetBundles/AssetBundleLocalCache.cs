@@ -226,7 +226,7 @@ namespace AssetBundles
             {
                 try
                 {
-                    string json = System.IO.File.ReadAllText(path);
+                    string json = File.ReadAllText(path);
                     return JsonUtility.FromJson<AssetBundleLocalCache>(json);
                 }
                 catch
@@ -242,7 +242,7 @@ namespace AssetBundles
         {
             string json = JsonUtility.ToJson(cache);
             // Rewrites the whole file; IO exceptions reach the caller.
-            System.IO.File.WriteAllText(path, json);
+            File.WriteAllText(path, json);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace AssetBundles
 {
 	public class LoadedAssetBundle
 	{
-		public UnityEngine.AssetBundle m_AssetBundle;
+		public AssetBundle m_AssetBundle;
 		/// <summary>
 		/// Starts at 1 for the reference held by whoever created it.
 		/// </summary>
@@ -13,7 +13,7 @@ namespace AssetBundles
 		
 		internal event Action unload;
 
-		public LoadedAssetBundle(UnityEngine.AssetBundle assetBundle)
+		public LoadedAssetBundle(AssetBundle assetBundle)
 		{
 			m_AssetBundle = assetBundle;
 			m_ReferencedCount = 1;

@@ -12,7 +12,7 @@ public class AutoDownloadToggle : MonoBehaviour{
     public AutoDownloadOption option;
     public Toggle toggle;
 
-    int savedOption = 1;
+    int savedOption = (int)AutoDownloadOption.WiFi;
 
     /// <summary>
     /// Refreshes every frame so sibling toggles follow whichever option was chosen last.

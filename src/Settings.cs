@@ -135,7 +135,7 @@ public class Settings : MonoBehaviour {
         PlayerPrefs.SetInt("AutoDownloadOption", option);
         PlayerPrefs.Save();
 
-        if (option == 0) {
+        if (option == (int)AutoDownloadOption.Never) {
             AssetBundleDownloadManager.instance.StopAllDownloads();
         } else {
             AssetBundleDownloadManager.instance.StartPreloading(AssetLoader.instance.assetBundles, false);
@@ -144,7 +144,7 @@ public class Settings : MonoBehaviour {
 
     public int GetAutoDownloadOption() {
         // Defaults to 1, so an unset preference means auto-download is on.
-        return PlayerPrefs.GetInt("AutoDownloadOption", 1);
+        return PlayerPrefs.GetInt("AutoDownloadOption", (int)AutoDownloadOption.WiFi);
     }
 
     public void SetTutorialDone(bool enabled) {

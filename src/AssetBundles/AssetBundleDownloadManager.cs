@@ -192,11 +192,11 @@ namespace AssetBundles
                 return new AssetBundleDownloadManagerProgress(0, this);
             
             // Option for the players to decide on
-            if(!force && Settings.Instance.GetAutoDownloadOption() == 0)
+            if(!force && Settings.Instance.GetAutoDownloadOption() == (int)AutoDownloadOption.Never)
                 return new AssetBundleDownloadManagerProgress(0, this);
             
             // Don't download unless on WiFI
-            if (!force && Settings.Instance.GetAutoDownloadOption() == 1 &&
+            if (!force && Settings.Instance.GetAutoDownloadOption() == (int)AutoDownloadOption.WiFi &&
                 Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
                 return new AssetBundleDownloadManagerProgress(0, this);
 

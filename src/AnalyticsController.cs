@@ -18,13 +18,13 @@ public class AnalyticsController : Singleton<AnalyticsController> {
 		// These subscriptions are removed in OnDestroy, so a destroyed instance is never called
 		// back.
 		ArtefactLoader.OnArtefactLoaded += OnArtefactLoaded;
-		AssetLoader.instance.EventLoadStart += this.OnArtefactLoadStart;
+		AssetLoader.instance.EventLoadStart += OnArtefactLoadStart;
 		Application.logMessageReceivedThreaded += OnLogMessageRecieved;
 	}
 
 	protected void OnDestroy() {
 		ArtefactLoader.OnArtefactLoaded -= OnArtefactLoaded;
-		AssetLoader.instance.EventLoadStart -= this.OnArtefactLoadStart;
+		AssetLoader.instance.EventLoadStart -= OnArtefactLoadStart;
 		Application.logMessageReceivedThreaded -= OnLogMessageRecieved;
 	}
 

@@ -168,7 +168,7 @@ public class DiscoveredHotspots : MonoBehaviour
     {
         // The prefab must carry DiscoveredHotspotItem, or the next lines fail.
         var item = Instantiate(Resources.Load("Synopsis/DiscoveredHotspotItem")) as GameObject;
-        var discoveredHotspotItem = item.GetComponent<DiscoveredHotspotItem>() as DiscoveredHotspotItem;
+        var discoveredHotspotItem = item.GetComponent<DiscoveredHotspotItem>();
 
         item.transform.SetParent(hotspotContainer.transform);
         // Reparenting can change scale, so it is set back to one.

@@ -76,7 +76,6 @@ public class TitleCard : MonoBehaviour, IBackButtonResponder
     void OnStateChange()
     {
         var state = StateMachine.Instance.currentState;
-        var prevState = StateMachine.Instance.previousState;
 
         // Autohide logic needs to happen after the tutorial has run
         if (!Settings.Instance.IsTutorialDone())

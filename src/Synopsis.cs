@@ -235,7 +235,6 @@ public class Synopsis : MonoBehaviour, IBackButtonResponder
 
 		LeanTween.cancel(content);
 
-		var height = Screen.height;
 		LeanTween.alphaCanvas(canvasGroup, 0f, speed).setEase(ease).setOnComplete(OnClose);
 	}
 

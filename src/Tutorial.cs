@@ -93,7 +93,7 @@ public class Tutorial: MonoBehaviour
     void Init()
     {
         StateMachine.OnStateChange += OnMainStateChange;
-        ArtefactManipulator.OnArtefactScaling += OnArtefactScaling;;
+        ArtefactManipulator.OnArtefactScaling += OnArtefactScaling;
         ArtefactManipulator.OnArtefactRotating += OnArtefactRotating;
         Torch.OnTorchOn += OnTorchOn;
         Hotspot.OnHotspotTriggered += OnHotspotTriggered;
@@ -158,7 +158,7 @@ public class Tutorial: MonoBehaviour
     void OnDestroy()
     {
         StateMachine.OnStateChange -= OnMainStateChange;
-        ArtefactManipulator.OnArtefactScaling -= OnArtefactScaling;;
+        ArtefactManipulator.OnArtefactScaling -= OnArtefactScaling;
         ArtefactManipulator.OnArtefactRotating -= OnArtefactRotating;
         Torch.OnTorchOn -= OnTorchOn;
         Hotspot.OnHotspotTriggered -= OnHotspotTriggered;

@@ -45,9 +45,7 @@ public class AREnabledToggle : MonoBehaviour {
             return;
         }
 
-        bool tempEnabled = (Settings.Instance.IsAREnabled ());
-
-        enabledAR = tempEnabled;
+        enabledAR = Settings.Instance.IsAREnabled ();
         // Setting isOn here raises onValueChanged once Toggle is registered in Start, which leads
         // to HandleARCoreCheck.
         toggle.isOn = enabledAR;

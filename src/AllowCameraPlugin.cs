@@ -202,7 +202,7 @@ public class AllowCameraPlugin : MonoBehaviour
             return GetPermissionsService().Call<bool>("IsPermissionGranted", GetActivity(), permissionName);
         }
 
-        public static void RequestPermission(string[] permissionNames, AllowCameraPlugin.AndroidPermissionCallback callback)
+        public static void RequestPermission(string[] permissionNames, AndroidPermissionCallback callback)
         {
             GetPermissionsService().Call("RequestPermissionAsync", GetActivity(), permissionNames, callback);
         }

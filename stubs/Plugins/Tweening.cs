@@ -51,7 +51,7 @@ namespace Stubs
 		{
 			foreach (Motion m in All.ToArray())
 			{
-				if (All.Contains(m)) Stubs.Host.Safely(() => m.Step(dt));
+				if (All.Contains(m)) Host.Safely(() => m.Step(dt));
 			}
 		}
 

@@ -40,7 +40,7 @@ namespace Stubs
 			Engine.Clear();
 			Engine.deltaTime = FrameStep;
 			prefabs.Clear();
-			UnityEngine.Input.Reset();
+			Input.Reset();
 			SetScreen(1080, 1920);
 			Screen.sleepTimeout = SleepTimeout.SystemSetting;
 			lock (Logs) Logs.Clear();
@@ -72,7 +72,7 @@ namespace Stubs
 			Engine.frame++;
 			Engine.deltaTime = FrameStep;
 			Engine.time += FrameStep;
-			UnityEngine.Input.Latch();
+			Input.Latch();
 			Engine.RunStarts();
 			Engine.RunUpdates("Update");
 			Engine.RunCoroutines(false);
@@ -102,23 +102,23 @@ namespace Stubs
 
 		public static void TouchMove(float x, float y)
 		{
-			if (UnityEngine.Input.fingers.Count > 0) UnityEngine.Input.fingers[0] = new Vector2(x, y);
+			if (Input.fingers.Count > 0) Input.fingers[0] = new Vector2(x, y);
 		}
 
 		// A touch released before any frame saw it still gives one frame down.
 		public static void TouchUp()
 		{
-			if (UnityEngine.Input.latched.Count == 0 && UnityEngine.Input.fingers.Count > 0) UnityEngine.Input.releaseAfterLatch = true;
-			else UnityEngine.Input.fingers.Clear();
+			if (Input.latched.Count == 0 && Input.fingers.Count > 0) Input.releaseAfterLatch = true;
+			else Input.fingers.Clear();
 		}
 
 		public static void SetTouches(params Vector2[] p)
 		{
-			UnityEngine.Input.fingers = new List<Vector2>(p);
-			UnityEngine.Input.releaseAfterLatch = false;
+			Input.fingers = new List<Vector2>(p);
+			Input.releaseAfterLatch = false;
 		}
 
-		public static void KeyDown(KeyCode k) => UnityEngine.Input.pendingKeys.Add(k);
+		public static void KeyDown(KeyCode k) => Input.pendingKeys.Add(k);
 
 		public static void Pause() => Engine.Pause(true);
 		public static void Resume()

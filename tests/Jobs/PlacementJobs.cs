@@ -29,7 +29,7 @@ namespace Jobs
             Host.RunSeconds(1.5f);
             Assert.Equal(StateMachine.State.ArtefactReposition, StateMachine.Instance.currentState);
             Launch("device arcore UnsupportedDeviceNotCapable", "wait 1");
-            Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("AREnabled"));
+            Assert.Equal(0, PlayerPrefs.GetInt("AREnabled"));
         }
 
         // A pinch and the +, − and original-size buttons scale the model and its label; the
@@ -54,7 +54,7 @@ namespace Jobs
             Assert.Contains("state: ArtefactExploration", shown[0]);
             Assert.Contains("ScaleLabel: 1.10x", shown[0]);
             Assert.DoesNotContain("[Error]", shown[0]);
-            Assert.Equal(3, Find<Artefact>().GetComponentsInChildren<Hotspot>().Count(h => h.GetComponent<UnityEngine.Renderer>().enabled));
+            Assert.Equal(3, Find<Artefact>().GetComponentsInChildren<Hotspot>().Count(h => h.GetComponent<Renderer>().enabled));
         }
     }
 }

@@ -116,8 +116,7 @@ namespace Player
             {
                 return go;
             }
-            List<GameObject> all = scene.All();
-            go = all.FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<Text>() != null
+            go = scene.All().FirstOrDefault(g => g.activeInHierarchy && g.GetComponent<Text>() != null
                 && string.Equals(g.GetComponent<Text>().text, name, StringComparison.OrdinalIgnoreCase));
             if (go != null)
             {

@@ -83,7 +83,6 @@ public class Credits : MonoBehaviour, IBackButtonResponder {
             return;
 
         LeanTween.cancel ( content );
-        float height = Screen.height;
         LeanTween.alphaCanvas (canvasGroup, 0.0f, speed).setEase ( ease ).setOnComplete (OnClose);
     }
 

@@ -136,7 +136,6 @@ public class TermsAndConditions : MonoBehaviour, IBackButtonResponder
 
         LeanTween.cancel(content);
 
-        var height = Screen.height;
         LeanTween.alphaCanvas(canvasGroup, 0f, speed).setEase(ease).setOnComplete(OnClose);
     }
 

@@ -32,7 +32,7 @@ namespace AssetBundles
         private string _remotePath;                                             // The remote path for the AssetBundles.
         private string _localPath;                                              // The local path for the AssetBundles.
         private string _tempPath;                                               // Temporary file path for in-progress 
-                                                                                // downloading dataPath.
+                                                                                // downloading data.
         private string _cachePath;                                              // Cache data path.
         
         /// <summary>
@@ -82,7 +82,7 @@ namespace AssetBundles
             
             IsDone = false;
 
-            // Setup our dataPath that'll be used for storing AssetBundles.
+            // Setup our paths that'll be used for storing AssetBundles.
             this._remotePath = remoteServerURL + Utility.GetPlatformName() + "/";
             // The local and temp paths end in "/" because bundle paths are built by joining
             // strings, not with Path.Combine.
@@ -94,7 +94,7 @@ namespace AssetBundles
                 Directory.CreateDirectory(this._localPath);
             }
 
-            // Setup bundle queuing and lookup dataPath.
+            // Setup bundle queuing and lookup data.
             this._downloadQueue = new List<AssetBundleDownloader>();
             this._lookup = new Dictionary<string, AssetBundleDownloader>();
             
@@ -200,7 +200,7 @@ namespace AssetBundles
                 Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
                 return new AssetBundleDownloadManagerProgress(0, this);
 
-            // Queue up downloads for dataPath that need them.
+            // Queue up downloads for data that need them.
             AssetBundleDownloader downloader;
             // Getting here means force was set or the checks passed: option 0 never
             // auto-downloads, and option 1 skips mobile data. A preload already under way returns

@@ -84,7 +84,7 @@ namespace AssetBundles
             if (IsDone)
                 return;
             
-            // Here we create our DownloadHandler, because there may be a lot of dataPath this reduces the amount 
+            // Here we create our DownloadHandler, because there may be a lot of data this reduces the amount 
             // of memory    used by the download by writing to a file as it comes in.
             var downloadHandler = new DownloadHandlerFile(_tempPath, DOWNLOAD_BUFFER_SIZE, FileShare.ReadWrite);
 
@@ -105,7 +105,7 @@ namespace AssetBundles
             // Second phase, reached only after a successful response.
             if (_movingFile)
             {
-                // This is important. The file handler will taken a while to close after all the dataPath have been added,
+                // This is important. The file handler will taken a while to close after all the data have been added,
                 // this avoids attempting to move the file before it has unlocked.
                 DownloadHandlerFile downloader = (_request.downloadHandler as DownloadHandlerFile);
                 // While the stream is still open, nothing moves and MoveNext keeps returning true,

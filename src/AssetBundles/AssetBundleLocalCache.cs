@@ -7,7 +7,7 @@ using System.IO;
 
 namespace AssetBundles
 {
-    /// <summary> A simple cache for storing dataPath about locally saved AssetBundles. This is saved locally alongside
+    /// <summary> A simple cache for storing data about locally saved AssetBundles. This is saved locally alongside
     /// the downloaded AssetBundles for persistency. </summary>
     [Serializable]
     public class AssetBundleLocalCache : ISerializationCallbackReceiver
@@ -90,7 +90,7 @@ namespace AssetBundles
                 // Load the data for the callback.
                 PreloadedAssetBundles preloaded = JsonUtility.FromJson<PreloadedAssetBundles>(request.downloadHandler.text);
                 
-                // Store these too in cache as streaming assets are protected from editing and have no dataPath.
+                // Store these too in cache as streaming assets are protected from editing and have no data.
                 for (int i = 0, l = preloaded.Count; i < l; ++i)
                 {
                     string assetBundle = preloaded.GetAssetBundle(i);

@@ -145,8 +145,7 @@ public class Tutorial: MonoBehaviour
             stateItems.Add(Tutorial.State.ToolkitInfo, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_BOOK"]));
             stateItems.Add(Tutorial.State.ToolkitSettings, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_SETTINGS"]));
             // Globe is the last state and has no next state. The non-AR Globe item has its trigger
-            // flag off with zero duration, so it calls ChangeToNextState, which returns false and
-            // does nothing.
+            // flag on, so no timer moves it on.
             stateItems.Add(Tutorial.State.Globe, new TutorialDataItem(GlobalStrings.AppCopy["MESSAGE_TUTORIAL_GLOBE"], true, 0f));
         }
         

@@ -122,20 +122,21 @@ public class ScaleUI : MonoBehaviour{
         label.text = s.ToString ("F2") + "x";
     }
 
-    /// <summary>
-    /// A changed value is dispatched by OnScaleChanged, an unchanged one (at an end) here.
-    /// </summary>
     public void IncrementScale () {
-        float value = slider.value;
-        slider.value = RoundDecimals (slider.value + artefactManipulator.GetScaleSensitivity ());
-        if (slider.value == value)
-            DispatchOnArtefactScalingUI (slider.value);
+        SetSliderValue (RoundDecimals (slider.value + artefactManipulator.GetScaleSensitivity ()));
     }
 
     public void DecrementScale () {
-        float value = slider.value;
-        slider.value = RoundDecimals (slider.value - artefactManipulator.GetScaleSensitivity ());
-        if (slider.value == value)
+        SetSliderValue (RoundDecimals (slider.value - artefactManipulator.GetScaleSensitivity ()));
+    }
+
+    /// <summary>
+    /// A changed value is dispatched by OnScaleChanged, an unchanged one (at an end) here.
+    /// </summary>
+    void SetSliderValue (float value) {
+        float previous = slider.value;
+        slider.value = value;
+        if (slider.value == previous)
             DispatchOnArtefactScalingUI (slider.value);
     }
 
@@ -226,10 +227,7 @@ public class ScaleUI : MonoBehaviour{
     }
 
     public void SetOrighinalSize () {
-        float value = slider.value;
-        slider.value = RoundDecimals (artefact.scaleInit);
-        if (slider.value == value)
-            DispatchOnArtefactScalingUI (slider.value);
+        SetSliderValue (RoundDecimals (artefact.scaleInit));
     }
 
     /// <summary>
